@@ -1,0 +1,12 @@
+namespace WelviTix.Daten
+{
+    /// <summary>
+    /// Zusammenfassung für Artikel.
+    /// </summary>
+    public class Artikel : Daten
+    {
+        public Artikel()
+        {
+        }
+    }
+}
