@@ -49,7 +49,7 @@ namespace WelviTix.Artikelbaumeditor
     private DataSet dsDataSet;
     private DataTable dtArtikel;
     private BindingSource bsArtikel;
-    private MyDataGridView dgvArtikel;
+    private MyDataGridView4 dgvArtikel;
     private GroupBox groupBoxOptionen;
     private Button btnKompletteListe;
     private Button btnBaumAufUndZu;
@@ -672,7 +672,7 @@ namespace WelviTix.Artikelbaumeditor
       this.btnBaumAufUndZu = new Button();
       this.chkDynTree = new CheckBox();
       this.chkGruppen = new CheckBox();
-      this.dgvArtikel = new MyDataGridView();
+      this.dgvArtikel = new MyDataGridView4();
       this.dsDataSet = new DataSet();
       this.dtArtikel = new DataTable();
       this.bsArtikel = new BindingSource(this.components);

@@ -16,9 +16,7 @@ using WelviTix.Konverter;
 using WelviTix.Schema;
 using XFakt;
 using System.Collections;
-using WelviTix.Funktionsbibliothek;
 using WelviTix.Transfer;
-using WelviTix.Variablenbibliothek;
 using WelviTix.Daten;
 using System.Linq;
 
