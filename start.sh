@@ -1,0 +1,20 @@
+#!/usr/bin/env bash
+# Starts the program on the sample settings (src/Settings.xml) and the stand-ins: the Selectline
+# stand-in's database daten/xfakt.db, the FTP server and the shop/Amazon HTTP stand-in on
+# 127.0.0.1. Further switches are passed through, e.g.: ./start.sh -transfer -init
+set -euo pipefail
+cd "$(dirname "$0")"
+mkdir -p daten/ablage daten/ftp daten/feeds
+dotnet build src/Shopconnector.csproj -nologo -v q >/dev/null
+export MONO_IOMAP=all
+export XFAKT_DATENBANK="${XFAKT_DATENBANK:-$PWD/daten/xfakt.db}"
+[ -f daten/settings.xml ] || cp src/Settings.xml daten/settings.xml
+/usr/bin/python3 -m pyftpdlib -i 127.0.0.1 -p 2121 -w -d daten/ftp >daten/ftp.log 2>&1 &
+ftp=$!
+python3 stubs/server.py --port 8765 --feeds daten/feeds --orders daten/orders >daten/server.log 2>&1 &
+server=$!
+trap 'kill $ftp $server 2>/dev/null' EXIT
+[ -d daten/orders ] || cp -r stubs/amazon/orders daten/orders
+sleep 1
+run=(mono src/bin/Debug/net48/Shopconnector.exe -settings daten/settings.xml "$@")
+if [ -z "${DISPLAY:-}" ]; then xvfb-run -a "${run[@]}"; else "${run[@]}"; fi
