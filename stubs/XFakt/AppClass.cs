@@ -29,16 +29,10 @@ namespace XFakt
             mandant = Datenbank.Text(db.Wert("select Mandant from MANDANT order by ifnull(Aktiv, 0) desc, Mandant limit 1"));
         }
 
-        public bool ApplicationReady()
-        {
-            return true;
-        }
+        public bool ApplicationReady() => true;
 
         /// <summary> Meldet den Benutzer an; Kennwörter werden nicht geprüft </summary>
-        public void Login(string kuerzel, string passwort)
-        {
-            benutzer = kuerzel ?? "";
-        }
+        public void Login(string kuerzel, string passwort) => benutzer = kuerzel ?? "";
 
         /// <summary> Optionen als Zeilen "Name;Wert" für diese Sitzung setzen </summary>
         public void SetzeOptionen(string optionen)
@@ -90,31 +84,16 @@ namespace XFakt
             this.mandant = Datenbank.Text(gefunden);
         }
 
-        public string Mandant()
-        {
-            return mandant;
-        }
+        public string Mandant() => mandant;
 
-        public string Benutzer()
-        {
-            return benutzer;
-        }
+        public string Benutzer() => benutzer;
 
-        public OleQuery CreateQuery(string sqlText)
-        {
-            return new OleQuery(db, sqlText);
-        }
+        public OleQuery CreateQuery(string sqlText) => new OleQuery(db, sqlText);
 
         /// <summary> Tabellenobjekt; KU ist KUNDEN, AD ist ADRESS, sonst der Tabellenname </summary>
-        public OleTable CreateTable(string tabelle)
-        {
-            return new OleTable(db, db.TabellePruefen(TabellenName(tabelle)));
-        }
+        public OleTable CreateTable(string tabelle) => new OleTable(db, db.TabellePruefen(TabellenName(tabelle)));
 
-        public Lager CreateLager()
-        {
-            return new Lager(db);
-        }
+        public Lager CreateLager() => new Lager(db);
 
         /// <summary> Sichtbare Belegtypen aus BELARTEN, sortiert nach Nummer </summary>
         public BelegTypen GetBelegTypen()
@@ -153,10 +132,7 @@ namespace XFakt
             return new OleBeleg(db, belegtyp, belegnummer.Trim(), Datenbank.Text(GetMandField("Waehrung")), true);
         }
 
-        public OleBeleg EditBeleg(string belegtyp, string belegnummer)
-        {
-            return new OleBeleg(db, belegtyp, belegnummer, "", false);
-        }
+        public OleBeleg EditBeleg(string belegtyp, string belegnummer) => new OleBeleg(db, belegtyp, belegnummer, "", false);
 
         /// <summary> Löscht Kopf, Positionen, Extrafelder und Pakete eines Belegs </summary>
         public void DeleteBeleg(string belegtyp, string belegnummer)
@@ -192,7 +168,8 @@ namespace XFakt
         /// <summary> Bestand über alle Lager; ohne inklReserviert abzüglich der Reservierungen </summary>
         public object ArtikelBestand(string artikelnummer, bool inklReserviert)
         {
-            return Datenbank.D(db.Wert("select sum(Bestand) - case when @p1 = 1 then 0 else ifnull(sum(Reserviert), 0) end from LAGERBESTAND where Artikelnummer = @p0", artikelnummer, inklReserviert));
+            return Datenbank.D(db.Wert("select sum(Bestand) - case when @p1 = 1 then 0 else ifnull(sum(Reserviert), 0) end from LAGERBESTAND where Artikelnummer = @p0",
+                artikelnummer, inklReserviert));
         }
 
         /// <summary> Listenpreis (netto) aus der Kalkulation des Artikels </summary>
@@ -202,10 +179,7 @@ namespace XFakt
             return db.Listenpreis(artikelnummer);
         }
 
-        public OleFehler LetzterFehler()
-        {
-            return new OleFehler(db.LetzteMeldung);
-        }
+        public OleFehler LetzterFehler() => new OleFehler(db.LetzteMeldung);
 
         private static string TabellenName(string tabelle)
         {

@@ -8,20 +8,11 @@ namespace XFakt
     {
         private readonly List<BelegTyp> liste;
 
-        internal BelegTypen(List<BelegTyp> liste)
-        {
-            this.liste = liste;
-        }
+        internal BelegTypen(List<BelegTyp> liste) => this.liste = liste;
 
-        public int Count
-        {
-            get { return liste.Count; }
-        }
+        public int Count => liste.Count;
 
-        public BelegTyp get_BelegTyp(int index)
-        {
-            return liste[index];
-        }
+        public BelegTyp get_BelegTyp(int index) => liste[index];
     }
 
     /// <summary> Ein Belegtyp (Zeile aus BELARTEN) </summary>

@@ -6,10 +6,7 @@ namespace XFakt
     {
         private readonly Datenbank db;
 
-        internal Lager(Datenbank db)
-        {
-            this.db = db;
-        }
+        internal Lager(Datenbank db) => this.db = db;
 
         /// <summary>
         /// Bestand über alle Lager. Mit mitSperrlager zählen auch gesperrte Lager. Chargen
@@ -17,13 +14,15 @@ namespace XFakt
         /// </summary>
         public double GesamtBestand(string artikelnummer, string charge, bool mitSperrlager)
         {
-            return Datenbank.D(db.Wert("select sum(b.Bestand) from LAGERBESTAND b left join LAGER l on l.Lager = b.Lager where b.Artikelnummer = @p0 and (@p1 = 1 or ifnull(l.Sperrlager, 0) = 0)", artikelnummer, mitSperrlager));
+            return Datenbank.D(db.Wert("select sum(b.Bestand) from LAGERBESTAND b left join LAGER l on l.Lager = b.Lager where b.Artikelnummer = @p0 and (@p1 = 1 or ifnull(l.Sperrlager, 0) = 0)",
+                artikelnummer, mitSperrlager));
         }
 
         /// <summary> Bestand in einem Lager. Chargen werden nicht geführt, charge wird ignoriert. </summary>
         public double Lagerbestand(string artikelnummer, string lager, string charge)
         {
-            return Datenbank.D(db.Wert("select sum(Bestand) from LAGERBESTAND where Artikelnummer = @p0 and Lager = @p1", artikelnummer, lager));
+            return Datenbank.D(db.Wert("select sum(Bestand) from LAGERBESTAND where Artikelnummer = @p0 and Lager = @p1",
+                artikelnummer, lager));
         }
     }
 }

@@ -66,10 +66,7 @@ namespace XFakt
             return kopf.TryGetValue(db.SpaltePruefen(tabelle, feld), out wert) ? wert : DBNull.Value;
         }
 
-        public void PutField(string feld, object wert)
-        {
-            Setze(feld, wert);
-        }
+        public void PutField(string feld, object wert) => Setze(feld, wert);
 
         /// <summary> Übernimmt Adresse und Konditionen des Kunden aus KUNDEN </summary>
         public void SetAdresse(string kundennummer)
@@ -87,62 +84,29 @@ namespace XFakt
             Setze("Anzeigename", anzeige);
         }
 
-        public void SetWaehrung(string waehrung)
-        {
-            Setze("Waehrungscode", waehrung);
-        }
+        public void SetWaehrung(string waehrung) => Setze("Waehrungscode", waehrung);
 
-        public void SetIhrAuftrag(string ihrAuftrag)
-        {
-            Setze("IhrAuftrag", ihrAuftrag);
-        }
+        public void SetIhrAuftrag(string ihrAuftrag) => Setze("IhrAuftrag", ihrAuftrag);
 
-        public void SetIhrAuftragVom(DateTime datum)
-        {
-            Setze("IhrAuftragVom", datum);
-        }
+        public void SetIhrAuftragVom(DateTime datum) => Setze("IhrAuftragVom", datum);
 
-        public void SetZahlungsbedingung(string zahlungsbedingung)
-        {
-            Setze("Zahlungsbedingung", zahlungsbedingung);
-        }
+        public void SetZahlungsbedingung(string zahlungsbedingung) => Setze("Zahlungsbedingung", zahlungsbedingung);
 
         /// <summary> Preisgruppe 0 ist der Listenpreis </summary>
-        public void SetPreisgruppe(string preisgruppe)
-        {
-            Setze("Preisgruppe", preisgruppe);
-        }
+        public void SetPreisgruppe(string preisgruppe) => Setze("Preisgruppe", preisgruppe);
 
         /// <summary> N netto, B brutto </summary>
-        public void SetPreistyp(string preistyp)
-        {
-            Setze("PreisTyp", preistyp);
-        }
+        public void SetPreistyp(string preistyp) => Setze("PreisTyp", preistyp);
 
-        public void SetRabattGruppe(string rabattgruppe)
-        {
-            Setze("Rabattgruppe", rabattgruppe);
-        }
+        public void SetRabattGruppe(string rabattgruppe) => Setze("Rabattgruppe", rabattgruppe);
 
-        public void SetBelegRabatt(double rabatt)
-        {
-            Setze("Belegrabatt", rabatt);
-        }
+        public void SetBelegRabatt(double rabatt) => Setze("Belegrabatt", rabatt);
 
-        public void SetLiefertermin(DateTime termin)
-        {
-            Setze("Liefertermin", termin);
-        }
+        public void SetLiefertermin(DateTime termin) => Setze("Liefertermin", termin);
 
-        public void AddKopftextLine(string zeile)
-        {
-            Setze("Kopftext", Kopf("Kopftext") == "" ? zeile : Kopf("Kopftext") + "\r\n" + zeile);
-        }
+        public void AddKopftextLine(string zeile) => Setze("Kopftext", Kopf("Kopftext") == "" ? zeile : Kopf("Kopftext") + "\r\n" + zeile);
 
-        public void AddFusstextLine(string zeile)
-        {
-            Setze("Fusstext", Kopf("Fusstext") == "" ? zeile : Kopf("Fusstext") + "\r\n" + zeile);
-        }
+        public void AddFusstextLine(string zeile) => Setze("Fusstext", Kopf("Fusstext") == "" ? zeile : Kopf("Fusstext") + "\r\n" + zeile);
 
         /// <summary> Neue Position mit der nächsten Positionsnummer; typ wird der Zeilentyp </summary>
         public OlePos CreatePos(string typ)

@@ -58,10 +58,7 @@ namespace XFakt
         }
 
         #region Eigenschaften
-        public string Bezeichnung
-        {
-            get { return T("Bezeichnung"); }
-        }
+        public string Bezeichnung => T("Bezeichnung");
 
         /// <summary> Langtext der Position (BELEGP.Postext) </summary>
         public string Langtext
@@ -83,10 +80,7 @@ namespace XFakt
         }
 
         /// <summary> Kalkulationspreis des Artikels in Mandantenwährung </summary>
-        public double KalkpreisEuro
-        {
-            get { return kalkpreis; }
-        }
+        public double KalkpreisEuro => kalkpreis;
         #endregion
 
         /// <summary>
@@ -133,15 +127,9 @@ namespace XFakt
             return Math.Round(wert, 4, MidpointRounding.AwayFromZero);
         }
 
-        public void SetBezeichnung(string bezeichnung)
-        {
-            Setze("Bezeichnung", bezeichnung);
-        }
+        public void SetBezeichnung(string bezeichnung) => Setze("Bezeichnung", bezeichnung);
 
-        public void SetZusatz(string zusatz)
-        {
-            Setze("Zusatz", zusatz);
-        }
+        public void SetZusatz(string zusatz) => Setze("Zusatz", zusatz);
 
         /// <summary> Menge als Text, Dezimalkomma erlaubt, z.B. "2,5" </summary>
         public void SetEingabeMenge(string menge)
@@ -172,10 +160,7 @@ namespace XFakt
             Berechnen();
         }
 
-        public void SetMengenEinheit(string einheit)
-        {
-            Setze("Mengeneinheit", einheit);
-        }
+        public void SetMengenEinheit(string einheit) => Setze("Mengeneinheit", einheit);
 
         public void SetPreisEinheit(double preiseinheit)
         {
@@ -184,10 +169,7 @@ namespace XFakt
         }
 
         /// <summary> Freies Feld der Position, z.B. Frei1, Frei2, FreiDatum, FreiZahl </summary>
-        public void SetFreiesFeld(string feld, object wert)
-        {
-            Setze(feld, wert);
-        }
+        public void SetFreiesFeld(string feld, object wert) => Setze(feld, wert);
 
         /// <summary> Extrafeld der Position in BELEGP_EXTRA </summary>
         public void PutExtraField(string feld, object wert)
@@ -197,10 +179,7 @@ namespace XFakt
             extra[spalte] = db.Speicherwert(t, spalte, wert);
         }
 
-        public void Save(int modus)
-        {
-            Speichern();
-        }
+        public void Save(int modus) => Speichern();
 
         internal void Speichern()
         {

@@ -51,10 +51,7 @@ namespace XFakt
             position = 0;
         }
 
-        public void First()
-        {
-            position = 0;
-        }
+        public void First() => position = 0;
 
         public void Next()
         {
@@ -62,15 +59,9 @@ namespace XFakt
         }
 
         /// <summary> true hinter der letzten Zeile (und bei geschlossener oder leerer Abfrage) </summary>
-        public object EoF()
-        {
-            return position >= zeilen.Count;
-        }
+        public object EoF() => position >= zeilen.Count;
 
-        public object RecordCount()
-        {
-            return zeilen.Count;
-        }
+        public object RecordCount() => zeilen.Count;
 
         /// <summary> Feld der aktuellen Zeile, DBNull.Value für NULL; unbekannte Felder werfen </summary>
         public object GetField(string feld)
