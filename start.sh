@@ -8,13 +8,14 @@ mkdir -p daten/ablage daten/ftp daten/feeds
 dotnet build src/Shopconnector.csproj -nologo -v q >/dev/null
 export MONO_IOMAP=all
 export XFAKT_DATENBANK="${XFAKT_DATENBANK:-$PWD/daten/xfakt.db}"
-[ -f daten/settings.xml ] || cp src/Settings.xml daten/settings.xml
+# The program's paths use backslashes, which Mono maps only in absolute paths.
+[ -f daten/settings.xml ] || sed "s#<Wert>daten/ablage</Wert>#<Wert>$PWD/daten/ablage</Wert>#" src/Settings.xml >daten/settings.xml
+[ -d daten/orders ] || cp -r stubs/amazon/orders daten/orders
 /usr/bin/python3 -m pyftpdlib -i 127.0.0.1 -p 2121 -w -d daten/ftp >daten/ftp.log 2>&1 &
 ftp=$!
 python3 stubs/server.py --port 8765 --feeds daten/feeds --orders daten/orders >daten/server.log 2>&1 &
 server=$!
 trap 'kill $ftp $server 2>/dev/null' EXIT
-[ -d daten/orders ] || cp -r stubs/amazon/orders daten/orders
 sleep 1
 run=(mono src/bin/Debug/net48/Shopconnector.exe -settings daten/settings.xml "$@")
 if [ -z "${DISPLAY:-}" ]; then xvfb-run -a "${run[@]}"; else "${run[@]}"; fi

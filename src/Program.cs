@@ -104,7 +104,7 @@ namespace WelviTix
             {
                 Xml xml = new Xml();
                 xml.Ablage = Option.GetOption("AllgemeinOrdner");
-                foreach (string strDatei in Directory.GetFiles(xml.Ablage, "beleg*"))
+                foreach (string strDatei in Directory.GetFiles(Option.GetOption("AllgemeinOrdner"), "beleg*"))
                 {
                     xml.Datei = Path.GetFileName(strDatei);
                     Beleg beleg = xml.Beleg();

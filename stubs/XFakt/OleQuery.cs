@@ -63,13 +63,12 @@ namespace XFakt
 
         public object RecordCount() => zeilen.Count;
 
-        /// <summary> Feld der aktuellen Zeile, DBNull.Value für NULL; unbekannte Felder werfen </summary>
+        /// <summary> Feld der aktuellen Zeile, DBNull.Value für NULL und hinter der letzten Zeile; unbekannte Felder werfen </summary>
         public object GetField(string feld)
         {
             int i = Array.FindIndex(spalten, s => string.Equals(s, feld, StringComparison.OrdinalIgnoreCase));
             if (i < 0) throw db.Fehler("Feld '{0}' ist in der Abfrage nicht vorhanden", feld);
-            if (position >= zeilen.Count) throw db.Fehler("Kein aktueller Datensatz");
-            return zeilen[position][i];
+            return position < zeilen.Count ? zeilen[position][i] : DBNull.Value;
         }
     }
 }
