@@ -115,7 +115,7 @@ namespace WelviTix
                         continue;
                     }
                     beleg.Typ = strBelegtyp;
-                    boolFehler |= !sl.AddBeleg(beleg);
+                    boolFehler |= !sl.AddBeleg(beleg) || sl.Fehler;
                 }
                 sl.Fehler = false;
                 sl.Where = Option.GetOption("SelectlineDatenfilterArtikel");

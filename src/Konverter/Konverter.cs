@@ -115,7 +115,10 @@ namespace WelviTix.Konverter
                 fsOut = new FileStream(this.Pfad, System.IO.FileMode.Create);
                 fsOut.Write(byLen, 0, byLen.Length);
                 fsOut.Close();
-                
+
+                if (!System.Convert.ToBoolean(Kommandozeile.getArg("debug", false))) {
+                    System.IO.File.Delete(filename);
+                }
             } catch (InvalidDataException) {
                 log.Debug("gunzip: The file being read contains invalid data.");
             } catch (FileNotFoundException) {
@@ -195,6 +198,10 @@ namespace WelviTix.Konverter
                 FileStream fsOut = new FileStream(this.Pfad, System.IO.FileMode.Create);
                 fsOut.Write(byLen, 0, byLen.Length);
                 fsOut.Close();
+
+                if (!System.Convert.ToBoolean(Kommandozeile.getArg("debug", false))) {
+                    System.IO.File.Delete(filename);
+                }
             } catch (System.Security.Cryptography.CryptographicException ex) {
                 log.DebugFormat("decrypt: A Cryptographic error occurred: {0}", ex.Message);
             } catch (UnauthorizedAccessException ex) {
