@@ -161,3 +161,14 @@ insert into BELEGP (Kennung, Belegtyp, Belegnummer, Posnummer, Zeilentyp, Artike
   3.78, 19, 0.1, 1, 1, 0, 1, null);
 insert into BELEG_EXTRA values ('B', '100001', 'Demo-Shop', 'Bitte beim Nachbarn abgeben');
 insert into PAKET values ('B', '100001', 1, '00340434161094042557', 0.9);
+
+-- Kundenexport: ein Nettobeleg (Preistyp N) des Kunden 10002
+insert into BELEG (Belegtyp, Belegnummer, Datum, Adressnummer, Anrede, Vorname, Name, Firma, Strasse, Plz, Ort, Land, Zahlungsbedingung, Preisgruppe, PreisTyp,
+  Rabattgruppe, Waehrungscode, Netto, Steuer, Brutto, EuroNetto, EuroSteuer, EuroBrutto, Erloes, ErloesEuro, Gewicht, Status, AngelegtAm, BearbeitetAm)
+  values ('R', '100001', '2024-06-10T00:00:00', '10002', 'Herr', 'Max', 'Beispiel', 'Beispiel GmbH', 'Hauptstraße 5', '80331', 'München', 'DE', '30T', 2, 'N',
+  'H', 'EUR', 8.4, 1.6, 10, 8.4, 1.6, 10, 8.4, 8.4, 0.3, 0, '2024-06-10T09:00:00', '2024-06-10T09:00:00');
+insert into BELEGP (Kennung, Belegtyp, Belegnummer, Posnummer, Zeilentyp, Artikelnummer, Bezeichnung, Zusatz, Menge, Eingabemenge, Mengeneinheit, Preismenge,
+  Preiseinheit, Einzelpreis, Rabatt, Rabatt2, Gesamtpreis, Netto, NettoEuro, RNetto, RNettoEuro, Steuerprozent, Gewicht, Rabattfaehig, Skontofaehig, Status,
+  UebernahmeOffen)
+  values ('6F1C2D8A-0B1E-4C55-9E77-3A0D1B2C3D03', 'R', '100001', 1, 'A', '2000', 'Untersetzer', 'Kork, 4 Stück', 3, 3, 'Set', 3, 1, 2.8, 0, 0, 8.4, 8.4, 8.4,
+  8.4, 8.4, 19, 0.3, 1, 1, 0, 0);
