@@ -36,7 +36,7 @@ namespace WelviTix.Tests
             Assert.Equal("Gartenweg 2", (string)Json(kunde, "adresse", "liefer")["Strasse"]);
             Assert.Equal("101", (string)Json(kunde, "adresse", "kontakt")["Id"]);
 
-            JObject beleg = Json(kunde, "beleg", "B");
+            JObject beleg = JObject.Parse((string)kunde.Elements("Daten").Single(d => (string)d.Attribute("Key1") == "B" && (string)d.Attribute("Key2") == "100001").Element("Wert"));
             Assert.Equal("100001", (string)beleg["_Kopf"]["Belegnummer"]);
             Assert.Equal("QB100001", (string)beleg["_Lieferadresse"]["Adresstyp"]);
             Assert.Equal(2, ((JObject)beleg["_Positionen"]).Count);

@@ -93,11 +93,14 @@ namespace WelviTix.Daten
             return this.arrElemente.Find(d => d.Name == strName && d.GetAttribut(strAttribut) == strWert);
         }
 
-        /// <summary> The value of the first child of that name, "" when there is none. </summary>
+        /// <summary>
+        /// The value of the first child of that name in the current culture, as its callers
+        /// convert it back, "" when there is none.
+        /// </summary>
         public string GetWert(string strName)
         {
             Daten varDaten = GetDaten(strName);
-            return varDaten == null ? "" : Convert.ToString(varDaten.Wert, CultureInfo.InvariantCulture);
+            return varDaten == null ? "" : Convert.ToString(varDaten.Wert);
         }
         #endregion
     }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using WelviTix.Amazon;
 using WelviTix.Daten;
 
@@ -208,7 +207,7 @@ namespace WelviTix.Konverter
 
             foreach (Daten.Daten varArtikel in this.artikelListe) {
                 string artikelnr = varArtikel.GetAttribut("Nummer");
-                double steuer = Convert.ToDouble(varArtikel.GetWert("Steuer"), CultureInfo.InvariantCulture);
+                double steuer = Convert.ToDouble(varArtikel.GetWert("Steuer"));
 
                 AMWS.Envelope.Price price = amazon.SetPrice(artikelnr);
 
@@ -224,7 +223,7 @@ namespace WelviTix.Konverter
                 #endregion
 
                 if (varPreis != null) {
-                    double preis = Convert.ToDouble(varPreis.GetWert("Wert"), CultureInfo.InvariantCulture) * (1.0 + (steuer / 100.0));
+                    double preis = Convert.ToDouble(varPreis.GetWert("Wert")) * (1.0 + (steuer / 100.0));
                     price.StandardPrice.Value = Decimal.Round(Convert.ToDecimal(preis),2);
                 } else {
                     log.WarnFormat("Preisgruppe nicht vorhanden ({0})", artikelnr);
