@@ -93,7 +93,7 @@ namespace WelviTix
                 foreach (Beleg beleg in amazon.Beleg())
                 {
                     beleg.Typ = strBelegtyp;
-                    boolFehler |= !sl.AddBeleg(beleg);
+                    boolFehler |= !sl.AddBeleg(beleg) || sl.Fehler;
                 }
                 sl.Fehler = false;
                 sl.Where = Option.GetOption("SelectlineDatenfilterArtikel");
