@@ -383,12 +383,9 @@ namespace WelviTix.Artikelbaumeditor
             {
                 return;
             }
-            DataGridViewColumnCollection dgvColCollection
-                = sdgvGrid.Columns;
-
             // erster Spalte ermitteln
             DataGridViewColumn dgvCol
-                = dgvColCollection.GetFirstColumn(DataGridViewElementStates.Visible);
+                = NaechsteSpalte(-1);
 
             Point TextPoint = new Point();
             Size TextSize = new Size();
@@ -438,9 +435,7 @@ namespace WelviTix.Artikelbaumeditor
 
                 // Weiter zur nächsten Spalte
                 dgvColPrev = dgvColActual;
-                dgvColActual = dgvColCollection.GetNextColumn(dgvColPrev,
-                                                               DataGridViewElementStates.Visible,
-                                                               DataGridViewElementStates.None);
+                dgvColActual = NaechsteSpalte(dgvColPrev.DisplayIndex);
                 iFieldCntActual++;
 
             }   // Ende: while ( dgvColActual != null )
@@ -463,6 +458,22 @@ namespace WelviTix.Artikelbaumeditor
                     lblRight.Size = szRight;
                 }
             }
+        }
+
+        // Mono's GetFirstColumn/GetNextColumn give null, so the visible columns are walked by
+        // display order here.
+        private DataGridViewColumn NaechsteSpalte(int iDisplayIndex)
+        {
+            DataGridViewColumn dgvNaechste = null;
+            foreach (DataGridViewColumn dgvCol in sdgvGrid.Columns)
+            {
+                if (dgvCol.Visible && dgvCol.DisplayIndex > iDisplayIndex &&
+                    (dgvNaechste == null || dgvCol.DisplayIndex < dgvNaechste.DisplayIndex))
+                {
+                    dgvNaechste = dgvCol;
+                }
+            }
+            return dgvNaechste;
         }
 
         private void DataGridView_ColumnAdded(object sender, DataGridViewColumnEventArgs e)

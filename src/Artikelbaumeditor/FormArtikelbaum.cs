@@ -137,6 +137,9 @@ namespace WelviTix.Artikelbaumeditor
     }
 
     private void LoadDataGridView() {
+      // Mono binds the grid again when its window is created, with new columns that lose the
+      // settings below; so the window is created first.
+      IntPtr hGrid = dgvArtikel.Handle;
       bsArtikel.DataSource = dsDataSet.Tables["Artikel"];
 
       dgvArtikel.DataSource = bsArtikel;
@@ -570,7 +573,8 @@ namespace WelviTix.Artikelbaumeditor
 
     private void bsArtikel_PositionChanged(object sender, EventArgs e)
     {
-      if (bsArtikel.Current != null)
+      // Mono raises this with position -1 while binding a filled table, where Current throws.
+      if (bsArtikel.Position >= 0 && bsArtikel.Current != null)
       {
         drActualRow = ((DataRowView)bsArtikel.Current).Row;
         ActualizeZeigeGruppen();
@@ -633,6 +637,12 @@ namespace WelviTix.Artikelbaumeditor
 
     private void dgvArtikel_CellBeginEdit(object sender, DataGridViewCellCancelEventArgs e)
     {
+    }
+
+    // A shop group cell edited with F2 is written like a drop.
+    private void dgvArtikel_CellEndEdit(object sender, DataGridViewCellEventArgs e)
+    {
+      WriteGruppenSelectLineArtikel(((DataRowView)dgvArtikel.Rows[e.RowIndex].DataBoundItem).Row);
     }
 
     #region Schließen das Formular
@@ -799,6 +809,7 @@ namespace WelviTix.Artikelbaumeditor
       this.dgvArtikel.AllowUserToAddRows = false;
       this.dgvArtikel.AllowUserToDeleteRows = false;
       this.dgvArtikel.AllowUserToOrderColumns = true;
+      this.dgvArtikel.AllowMultiRowDrag = true;
       this.dgvArtikel.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
       this.dgvArtikel.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
       this.dgvArtikel.EditMode = DataGridViewEditMode.EditProgrammatically;
@@ -809,6 +820,7 @@ namespace WelviTix.Artikelbaumeditor
       this.dgvArtikel.TabIndex = 0;
       this.dgvArtikel.CellBeginEdit += new DataGridViewCellCancelEventHandler(this.dgvArtikel_CellBeginEdit);
       this.dgvArtikel.CellLeave += new DataGridViewCellEventHandler(this.dgvArtikel_CellLeave);
+      this.dgvArtikel.CellEndEdit += new DataGridViewCellEventHandler(this.dgvArtikel_CellEndEdit);
       this.dgvArtikel.KeyDown += new KeyEventHandler(this.dgvArtikel_KeyDown);
       // 
       // dsDataSet
