@@ -22,7 +22,6 @@ namespace WelviTix.Tests
         public static readonly string Ablage = Path.Combine(Ordner, "ablage");
         public static readonly string Einstellungen = Path.Combine(Ordner, "settings.xml");
         public static readonly string Projekt = ProjektOrdner();
-        private static readonly List<Process> prozesse = new List<Process>();
 
         static Umgebung()
         {
@@ -32,7 +31,6 @@ namespace WelviTix.Tests
             Argumente();
             Option.SetOption("AllgemeinOrdner", Ablage);
             Option.SetOption("FtpServer", "");
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => prozesse.ForEach(p => { try { p.Kill(); } catch { } });
         }
 
         private static string ProjektOrdner()
@@ -113,7 +111,6 @@ namespace WelviTix.Tests
             Process prozess = Process.Start(info);
             prozess.BeginErrorReadLine();
             prozess.BeginOutputReadLine();
-            prozesse.Add(prozess);
             for (int i = 0; i < 100; i++)
             {
                 try
