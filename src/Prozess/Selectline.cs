@@ -1863,7 +1863,7 @@ namespace WelviTix.Prozess
                     // BisDatum is made inclusive up to the last second of that day.
                     dtmBisDatum = Convert.ToDateTime(sqlPreise.GetField("ARPREIS_BisDatum")).Date.AddDays(1).AddSeconds(-1);
                     strBisDatum = dtmBisDatum.ToString();
-                    if (dtmBisDatum.CompareTo(new DateTime(1899, 12, 30)) == 0)
+                    if (dtmBisDatum.Date.CompareTo(new DateTime(1899, 12, 30)) == 0)
                     {
                         dtmBisDatum = DateTime.MaxValue;
                         strBisDatum = "";
