@@ -48,17 +48,17 @@ namespace WelviTix.Tests
                 Application.DoEvents();
                 DataGridView dgv = Feld<DataGridView>(form, "dgvArtikel");
                 TreeView tv = Feld<TreeView>(form, "tvGruppen");
-                TreeNode werkzeug = tv.Nodes[0].Nodes["10"];
+                TreeNode kueche = tv.Nodes[0].Nodes["10"];
                 Assert.True(dgv.Columns["Artikelnummer"].ReadOnly);
                 Assert.False(dgv.Columns["Shopgruppe"].ReadOnly);
                 Control box = dgv.Parent.Controls["Filter.dgvArtikel.Shopgruppe.1"];
                 Assert.Equal(dgv.Left + dgv.RowHeadersWidth + dgv.Columns[0].Width, box.Left);
 
-                // Both articles dragged onto "Werkzeug (10)".
+                // Both articles dragged onto "Küche (10)".
                 dgv.ClearSelection();
                 foreach (DataGridViewRow row in dgv.Rows)
                     row.Selected = Convert.ToString(row.Cells["Artikelnummer"].Value).StartsWith("BAUM-");
-                Point ziel = tv.PointToScreen(new Point(werkzeug.Bounds.X + 5, werkzeug.Bounds.Y + 5));
+                Point ziel = tv.PointToScreen(new Point(kueche.Bounds.X + 5, kueche.Bounds.Y + 5));
                 Handler(form, "tvGruppen_DragDrop", new DragEventArgs(new DataObject(dgv.SelectedRows), 0, ziel.X, ziel.Y, DragDropEffects.Copy, DragDropEffects.Copy));
 
                 Assert.Equal("10", Shopgruppe("BAUM-1"));
@@ -66,7 +66,7 @@ namespace WelviTix.Tests
                 Assert.True(Convert.ToDateTime(Umgebung.Wert("select GeaendertAm from ART where Artikelnummer='BAUM-1'")) > DateTime.Now.AddDays(-1));
 
                 // The node shows only its articles; Delete takes the group off both.
-                tv.SelectedNode = werkzeug;
+                tv.SelectedNode = kueche;
                 Application.DoEvents();
                 Assert.Equal(2, dgv.Rows.Count);
                 dgv.SelectAll();

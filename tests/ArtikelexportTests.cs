@@ -32,7 +32,7 @@ namespace WelviTix.Tests
                 root = XElement.Load(datei);
             XElement artikel = root.Element("Sortiment").Element("Artikel");
             Assert.Equal(new[] { "artikel", "1" }, new[] { (string)root.Attribute("Typ"), (string)root.Element("Sortiment").Attribute("Nummer") });
-            Assert.Equal("Küche,Geschenke,2000", (string)artikel.Attribute("Gruppe"));
+            Assert.Equal("11,2000", (string)artikel.Attribute("Gruppe"));
             Assert.Equal("Coffee mug", artikel.Elements("Text").Single(t => (string)t.Attribute("Sprache") == "en").Element("Bezeichnung").Value);
             Assert.Equal(new[] { "19", "27", "Steinzeug" }, new[] { artikel.Element("Steuer").Value, artikel.Element("Menge").Value, artikel.Element("Freie").Element("Material").Value });
             Assert.NotEqual("", artikel.Element("Bild").Value);

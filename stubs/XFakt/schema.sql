@@ -89,10 +89,10 @@ insert into BELARTEN values ('A', 1, 'Angebot', 'Angebot', 'KU', 0, 0, 'A', 1, 0
   ('L', 3, 'Lieferschein', 'Lieferschein', 'KU', 0, -1, 'L', 1, 0, 1), ('R', 4, 'Rechnung', 'Rechnung', 'KU', 1, 0, 'R', 1, 0, 1);
 
 insert into ART values
-  (1, '1000', 'Kaffeebecher', '350 ml, weiß', 'BECHER', '4012345000017', 'TASSEN', 'Keramik Nord', 'Küche, Geschenke', null, null, 'STAFFEL1', 'Stk', 1, 0.4, 1, 1, 1, 0, 0, '2024-01-10T09:00:00', '2024-03-01T10:00:00'),
-  (2, '1001-ROT', 'T-Shirt rot', 'Baumwolle', 'SHIRT ROT', '4012345000024', 'TEXTIL', 'Stoffwerk', 'Kleidung', '1001', null, null, 'Stk', 1, 0.2, 1, 1, 1, 0, 0, '2024-01-10T09:00:00', '2024-03-01T10:00:00'),
-  (3, '1001-BLAU', 'T-Shirt blau', 'Baumwolle', 'SHIRT BLAU', '4012345000031', 'TEXTIL', 'Stoffwerk', 'Kleidung', '1001', '1001-ROT', null, 'Stk', 1, 0.2, 1, 1, 1, 0, 0, '2024-01-10T09:00:00', '2024-03-01T10:00:00'),
-  (4, '2000', 'Untersetzer', 'Kork, 4 Stück', 'KORK', '4012345000048', 'ZUBEHOER', 'Keramik Nord', 'Küche', null, null, null, 'Set', 1, 0.1, 1, 1, 0, 0, 0, '2024-01-10T09:00:00', '2024-03-01T10:00:00'),
+  (1, '1000', 'Kaffeebecher', '350 ml, weiß', 'BECHER', '4012345000017', 'TASSEN', 'Keramik Nord', '11', null, null, 'STAFFEL1', 'Stk', 1, 0.4, 1, 1, 1, 0, 0, '2024-01-10T09:00:00', '2024-03-01T10:00:00'),
+  (2, '1001-ROT', 'T-Shirt rot', 'Baumwolle', 'SHIRT ROT', '4012345000024', 'TEXTIL', 'Stoffwerk', '20', '1001', null, null, 'Stk', 1, 0.2, 1, 1, 1, 0, 0, '2024-01-10T09:00:00', '2024-03-01T10:00:00'),
+  (3, '1001-BLAU', 'T-Shirt blau', 'Baumwolle', 'SHIRT BLAU', '4012345000031', 'TEXTIL', 'Stoffwerk', '20', '1001', '1001-ROT', null, 'Stk', 1, 0.2, 1, 1, 1, 0, 0, '2024-01-10T09:00:00', '2024-03-01T10:00:00'),
+  (4, '2000', 'Untersetzer', 'Kork, 4 Stück', 'KORK', '4012345000048', 'ZUBEHOER', 'Keramik Nord', '11', null, null, null, 'Set', 1, 0.1, 1, 1, 0, 0, 0, '2024-01-10T09:00:00', '2024-03-01T10:00:00'),
   (5, '9999', 'Diverses', null, 'DIVERSES', null, null, null, null, null, null, null, 'Stk', 1, 0, 1, 0, 1, 0, 0, '2024-01-10T09:00:00', '2024-01-10T09:00:00');
 insert into ART_EXTRA values ('1000', 'Steinzeug', 'Spülmaschinenfest');
 insert into TEXT values ('AL1000', 'Großer Kaffeebecher aus Steinzeug.', '<p>Großer Kaffeebecher aus <b>Steinzeug</b>.</p>'), ('AB1000', 'Becher 350 ml', '<p>Becher 350 ml</p>'),
