@@ -161,8 +161,17 @@ namespace WelviTix
 
         private static void Hochladen(Selectline sl, Xml xml)
         {
-            if (sl.Ftp != null)
+            if (sl.Ftp == null)
+                return;
+            try
+            {
                 sl.Ftp.Upload(xml.Pfad, xml.Datei);
+            }
+            catch (Exception ex)
+            {
+                log.ErrorFormat("Upload {0}: {1}", xml.Datei, ex.Message);
+                sl.Fehler = true;
+            }
         }
     }
 }
