@@ -134,7 +134,9 @@ namespace WelviTix
 
         private void buttonVerknuepfung_Click(object sender, EventArgs e)
         {
-            new FormShortcut(Convert.ToString(Kommandozeile.getArg("settings", ""))).ShowDialog(this);
+            // The shortcut starts in the program's folder, so a relative settings path is made absolute.
+            string strSettings = Convert.ToString(Kommandozeile.getArg("settings", ""));
+            new FormShortcut(strSettings == "" ? "" : System.IO.Path.GetFullPath(strSettings)).ShowDialog(this);
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 
 namespace WelviTix
@@ -104,7 +103,7 @@ namespace WelviTix
                 if (item.Value != "")
                     arrTeile.Add(item.Value.Contains(" ") ? "\"" + item.Value + "\"" : item.Value);
             }
-            string strProgramm = Assembly.GetEntryAssembly().Location;
+            string strProgramm = Application.ExecutablePath;
             IWshRuntimeLibrary.WshShell shell = new IWshRuntimeLibrary.WshShell();
             IWshRuntimeLibrary.IWshShortcut shortcut = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(strPfad);
             shortcut.TargetPath = strProgramm;
