@@ -83,43 +83,49 @@ namespace WelviTix
             }
             bool boolFehler = false;
             int intRecords = Convert.ToInt32(Kommandozeile.getArg("records", "0"));
-            string strBelegtyp = Option.GetOption("BelegBelegtyp");
+            bool boolAmazon = Convert.ToString(Kommandozeile.getArg("channel", Enums.Channel.ELNOREX)) == Enums.Channel.AMAZON;
+            AmazonKonverter amazon = new AmazonKonverter();
+            Xml xml = new Xml();
+            xml.Ablage = amazon.Ablage = Option.GetOption("AllgemeinOrdner");
 
-            if (Convert.ToString(Kommandozeile.getArg("channel", Enums.Channel.ELNOREX)) == Enums.Channel.AMAZON)
+            List<Beleg> belege = new List<Beleg>();
+            if (boolAmazon)
             {
-                AmazonKonverter amazon = new AmazonKonverter();
-                amazon.Ablage = Option.GetOption("AllgemeinOrdner");
                 amazon.Amazon = new Amazon.Amazon();
-                foreach (Beleg beleg in amazon.Beleg())
-                {
-                    beleg.Typ = strBelegtyp;
-                    boolFehler |= !sl.AddBeleg(beleg) || sl.Fehler;
-                }
-                sl.Fehler = false;
-                sl.Where = Option.GetOption("SelectlineDatenfilterArtikel");
-                amazon.Artikel(Lesen(sl.GetArtikel, intRecords));
-                amazon.Report();
+                belege = amazon.Beleg();
             }
             else
             {
-                Xml xml = new Xml();
-                xml.Ablage = Option.GetOption("AllgemeinOrdner");
                 foreach (string strDatei in Directory.GetFiles(Option.GetOption("AllgemeinOrdner"), "beleg*"))
                 {
                     xml.Datei = Path.GetFileName(strDatei);
                     Beleg beleg = xml.Beleg();
-                    if (beleg == null)
+                    if (beleg != null)
+                        belege.Add(beleg);
+                    else
                     {
                         log.ErrorFormat("Beleg kann nicht gelesen werden: {0}", strDatei);
                         boolFehler = true;
-                        continue;
                     }
-                    beleg.Typ = strBelegtyp;
-                    boolFehler |= !sl.AddBeleg(beleg) || sl.Fehler;
                 }
-                sl.Fehler = false;
-                sl.Where = Option.GetOption("SelectlineDatenfilterArtikel");
-                foreach (Daten.Daten artikel in Lesen(sl.GetArtikel, intRecords))
+            }
+            foreach (Beleg beleg in belege)
+            {
+                beleg.Typ = Option.GetOption("BelegBelegtyp");
+                boolFehler |= !sl.AddBeleg(beleg) || sl.Fehler;
+            }
+            sl.Fehler = false;
+
+            sl.Where = Option.GetOption("SelectlineDatenfilterArtikel");
+            List<Daten.Daten> artikelliste = Lesen(sl.GetArtikel, intRecords);
+            if (boolAmazon)
+            {
+                amazon.Artikel(artikelliste);
+                amazon.Report();
+            }
+            else
+            {
+                foreach (Daten.Daten artikel in artikelliste)
                 {
                     xml.Datei = "artikel_" + artikel.GetAttribut("Nummer") + ".xml";
                     xml.Artikel(artikel);
