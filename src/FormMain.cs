@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
@@ -83,29 +84,35 @@ namespace WelviTix
 
         /// <summary>
         /// Runs the queries of the test interface in Test mode: each only runs and logs its
-        /// query. Returns whether all of them succeeded.
+        /// query. Returns the data filter options whose query failed.
         /// </summary>
-        public bool DatenfilterTesten()
+        public List<string> DatenfilterTesten()
         {
             Selectline sl = Program.Verbinden();
-            sl.Fehler = false;
+            List<string> fehlerhaft = new List<string>();
             sl.Test = true;
             try
             {
-                sl.Where = Option.GetOption("SelectlineDatenfilterArtikel");
-                sl.GetArtikel();
-                sl.Where = Option.GetOption("SelectlineDatenfilterKunde");
-                sl.GetKunden();
-                sl.GetKundeBeleg();
-                sl.GetKundeBelegpositionen();
-                sl.GetKundeKontaktadresse();
-                sl.GetKundeLieferadresse();
+                Pruefen(sl, fehlerhaft, "SelectlineDatenfilterArtikel", () => { sl.Where = Option.GetOption("SelectlineDatenfilterArtikel"); sl.GetArtikel(); });
+                Pruefen(sl, fehlerhaft, "SelectlineDatenfilterKunde", () => { sl.Where = Option.GetOption("SelectlineDatenfilterKunde"); sl.GetKunden(); });
+                Pruefen(sl, fehlerhaft, "SelectlineDatenfilterBeleg", sl.GetKundeBeleg);
+                Pruefen(sl, fehlerhaft, "SelectlineDatenfilterBelegposition", sl.GetKundeBelegpositionen);
+                Pruefen(sl, fehlerhaft, "SelectlineDatenfilterKontaktadresse", sl.GetKundeKontaktadresse);
+                Pruefen(sl, fehlerhaft, "SelectlineDatenfilterLieferadresse", sl.GetKundeLieferadresse);
             }
             finally
             {
                 sl.Test = false;
             }
-            return !sl.Fehler;
+            return fehlerhaft;
+        }
+
+        private static void Pruefen(Selectline sl, List<string> fehlerhaft, string strFilter, Action abfrage)
+        {
+            sl.Fehler = false;
+            abfrage();
+            if (sl.Fehler)
+                fehlerhaft.Add(strFilter);
         }
 
         private void buttonUebertragen_Click(object sender, EventArgs e)
@@ -118,8 +125,8 @@ namespace WelviTix
 
         private void buttonTesten_Click(object sender, EventArgs e)
         {
-            bool boolOk = DatenfilterTesten();
-            MessageBox.Show(boolOk ? "Alle Abfragen erfolgreich." : "Abfrage(n) fehlerhaft, siehe Protokoll.", Application.ProductName);
+            List<string> fehlerhaft = DatenfilterTesten();
+            MessageBox.Show(fehlerhaft.Count == 0 ? "Alle Abfragen erfolgreich." : "Abfrage fehlerhaft: " + string.Join(", ", fehlerhaft) + " (siehe Protokoll)", Application.ProductName);
         }
 
         private void buttonArtikelbaum_Click(object sender, EventArgs e)

@@ -104,9 +104,9 @@ namespace WelviTix.Tests
             long belege = Convert.ToInt64(Umgebung.Wert("select count(*) as Anzahl from BELEG"));
             try
             {
-                Assert.True(FormMain.getInstance().DatenfilterTesten());
+                Assert.Empty(FormMain.getInstance().DatenfilterTesten());
                 Option.SetOption(strOption, strFilter);
-                Assert.False(FormMain.getInstance().DatenfilterTesten());
+                Assert.Equal(new[] { strOption }, FormMain.getInstance().DatenfilterTesten());
             }
             finally
             {

@@ -43,7 +43,7 @@ namespace WelviTix.Amazon
 
         public Amazon()
         {
-            strEndpoint = Option.GetOption("AmazonEndpoint", "https://mws-eu.amazonservices.com/");
+            strEndpoint = Option.GetOption("AmazonEndpoint");
             strMerchantId = Option.GetOption("AmazonMerchantId");
             strMarketplaceId = Option.GetOption("AmazonMarketplaceId");
             strAccessKeyId = Option.GetOption("AmazonAccessKeyId");
