@@ -183,7 +183,7 @@ namespace WelviTix.Tests
 
         private static double Wert(Artikel artikel, string kennung)
         {
-            return Convert.ToDouble(artikel.GetDaten("Preis", "Kennung", kennung).GetWert("Wert"), System.Globalization.CultureInfo.InvariantCulture);
+            return Convert.ToDouble(artikel.GetDaten("Preis", "Kennung", kennung).GetWert("Wert"));
         }
 
         /// <summary> The article files on the FTP server, which are then removed. </summary>
