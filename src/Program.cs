@@ -86,7 +86,7 @@ namespace WelviTix
             bool boolAmazon = Convert.ToString(Kommandozeile.getArg("channel", Enums.Channel.ELNOREX)) == Enums.Channel.AMAZON;
             AmazonKonverter amazon = new AmazonKonverter();
             Xml xml = new Xml();
-            xml.Ablage = amazon.Ablage = Option.GetOption("AllgemeinOrdner");
+            xml.Ablage = Option.GetOption("AllgemeinOrdner");
 
             List<Beleg> belege = new List<Beleg>();
             if (boolAmazon)
