@@ -125,19 +125,9 @@ namespace WelviTix
             }
             else
             {
-                foreach (Daten.Daten artikel in artikelliste)
-                {
-                    xml.Datei = "artikel_" + artikel.GetAttribut("Nummer") + ".xml";
-                    xml.Artikel(artikel);
-                    Hochladen(sl, xml);
-                }
+                Schreiben(sl, xml, artikelliste, "artikel_", xml.Artikel);
                 sl.Where = Option.GetOption("SelectlineDatenfilterKunde");
-                foreach (Daten.Daten kunde in Lesen(sl.GetKunden, intRecords))
-                {
-                    xml.Datei = "kunde_" + kunde.GetAttribut("Nummer") + ".xml";
-                    xml.Kunde(kunde);
-                    Hochladen(sl, xml);
-                }
+                Schreiben(sl, xml, Lesen(sl.GetKunden, intRecords), "kunde_", xml.Kunde);
             }
 
             boolFehler |= sl.Fehler;
@@ -165,18 +155,27 @@ namespace WelviTix
             return liste;
         }
 
-        private static void Hochladen(Selectline sl, Xml xml)
+        /// <summary>
+        /// Writes one file per record ("artikel_&lt;Nummer&gt;.xml" ...) into Ablage and uploads it
+        /// when an FTP server is set; a failed upload is logged and counts as an error.
+        /// </summary>
+        private static void Schreiben(Selectline sl, Xml xml, List<Daten.Daten> liste, string strPraefix, Action<Daten.Daten> schreiben)
         {
-            if (sl.Ftp == null)
-                return;
-            try
+            foreach (Daten.Daten daten in liste)
             {
-                sl.Ftp.Upload(xml.Pfad, xml.Datei);
-            }
-            catch (Exception ex)
-            {
-                log.ErrorFormat("Upload {0}: {1}", xml.Datei, ex.Message);
-                sl.Fehler = true;
+                xml.Datei = strPraefix + daten.GetAttribut("Nummer") + ".xml";
+                schreiben(daten);
+                if (sl.Ftp == null)
+                    continue;
+                try
+                {
+                    sl.Ftp.Upload(xml.Pfad, xml.Datei);
+                }
+                catch (Exception ex)
+                {
+                    log.ErrorFormat("Upload {0}: {1}", xml.Datei, ex.Message);
+                    sl.Fehler = true;
+                }
             }
         }
     }
