@@ -85,13 +85,14 @@ namespace WelviTix
             int intRecords = Convert.ToInt32(Kommandozeile.getArg("records", "0"));
             bool boolAmazon = Convert.ToString(Kommandozeile.getArg("channel", Enums.Channel.ELNOREX)) == Enums.Channel.AMAZON;
             AmazonKonverter amazon = new AmazonKonverter();
+            Amazon.Amazon mws = boolAmazon ? new Amazon.Amazon() : null;
             Xml xml = new Xml();
             xml.Ablage = Option.GetOption("AllgemeinOrdner");
 
             List<Beleg> belege = new List<Beleg>();
             if (boolAmazon)
             {
-                amazon.Amazon = new Amazon.Amazon();
+                amazon.Amazon = mws;
                 belege = amazon.Beleg();
             }
             else
@@ -122,6 +123,7 @@ namespace WelviTix
             {
                 amazon.Artikel(artikelliste);
                 amazon.Report();
+                boolFehler |= mws.Fehler;
             }
             else
             {

@@ -89,6 +89,26 @@ namespace WelviTix.Tests
         }
 
         [Fact]
+        public void FalscherAmazonSchluesselEndetMitFehlerOhneLetzteUebertragung()
+        {
+            Starten(null);
+            string schluessel = Option.GetOption("AmazonSecretKey");
+            string letzte = Option.GetOption("LetzteUebertragung");
+            Option.SetOption("AmazonSecretKey", "falsch");
+            Umgebung.Argumente("-channel", "amazon", "-init");
+            try
+            {
+                Assert.False(Program.Uebertragen());
+                Assert.Equal(letzte, Option.GetOption("LetzteUebertragung"));
+            }
+            finally
+            {
+                Option.SetOption("AmazonSecretKey", schluessel);
+                Umgebung.Argumente();
+            }
+        }
+
+        [Fact]
         public void AmazonBelegOhneRechnungsadresseNimmtLieferadresseUndSummiertVersand()
         {
             // billing data without address, a second item with shipping 2.10

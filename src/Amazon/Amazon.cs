@@ -56,6 +56,9 @@ namespace WelviTix.Amazon
             get { return envelope; }
         }
 
+        /// <summary> Set when an MWS call failed or its answer or report could not be read </summary>
+        public bool Fehler { get; set; }
+
         #region Berichte lesen
         /// <summary>
         /// Reads the next unacknowledged order report into Envelope and acknowledges it.
@@ -141,6 +144,7 @@ namespace WelviTix.Amazon
             }
             if (!feedTypen.TryGetValue(feed.MessageType, out feedType)) {
                 log.ErrorFormat("Kein Feed für {0}", feed.MessageType);
+                Fehler = true;
                 return;
             }
 
@@ -158,6 +162,7 @@ namespace WelviTix.Amazon
             XmlNode id = antwort == null ? null : antwort.SelectSingleNode("//*[local-name()='FeedSubmissionId']");
             if (id == null) {
                 log.ErrorFormat("Feed {0} nicht gesendet", feedType);
+                Fehler = true;
                 return;
             }
             feedIds.Add(id.InnerText);
@@ -204,11 +209,12 @@ namespace WelviTix.Amazon
                 return true;
             } catch (Exception ex) {
                 log.ErrorFormat("{0} nicht lesbar: {1}", was, ex.InnerException != null ? ex.InnerException.Message : ex.Message);
+                Fehler = true;
                 return false;
             }
         }
 
-        private static XmlDocument Xml(byte[] daten)
+        private XmlDocument Xml(byte[] daten)
         {
             if (daten == null) {
                 return null;
@@ -219,6 +225,7 @@ namespace WelviTix.Amazon
                 return doc;
             } catch (XmlException ex) {
                 log.ErrorFormat("Antwort nicht lesbar: {0}", ex.Message);
+                Fehler = true;
                 return null;
             }
         }
@@ -242,7 +249,7 @@ namespace WelviTix.Amazon
         /// <summary>
         /// Signs the request (signature version 2) and posts it: a feed in the body with the
         /// parameters in the query, otherwise the parameters as form. Returns the answer, or null
-        /// (and logs the MWS error) on failure.
+        /// (logs the MWS error and sets Fehler) on failure.
         /// </summary>
         private byte[] Senden(SortedDictionary<string, string> param, byte[] feed)
         {
@@ -288,6 +295,7 @@ namespace WelviTix.Amazon
             } catch (Exception ex) {
                 log.ErrorFormat("MWS {0}: {1}", param["Action"], ex.Message);
             }
+            Fehler = true;
             return null;
         }
 
