@@ -1,9 +1,11 @@
 #!/usr/bin/env bash
 # Starts the program on the sample settings (src/Settings.xml) and the stand-ins: the Selectline
 # stand-in's database daten/xfakt.db, the FTP server and the shop/Amazon HTTP stand-in on
-# 127.0.0.1. Further switches are passed through, e.g.: ./start.sh -transfer -init
+# 127.0.0.1, after installing what is missing (install.sh). Further switches are passed through,
+# e.g.: ./start.sh -transfer -init
 set -euo pipefail
 cd "$(dirname "$0")"
+bash install.sh
 mkdir -p daten/ablage daten/ftp daten/feeds
 dotnet build src/Shopconnector.csproj -nologo -v q >/dev/null
 export MONO_IOMAP=all

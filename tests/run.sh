@@ -1,13 +1,9 @@
 #!/usr/bin/env bash
-# Installs what is missing (Debian: mono-complete, xvfb, xauth, python3-pyftpdlib), builds the
+# Installs what is missing (install.sh: mono-complete, xvfb, xauth, python3-pyftpdlib), builds the
 # program, the stand-ins and the tests, and runs the tests under Mono and Xvfb.
 set -euo pipefail
 cd "$(dirname "$0")/.."
-if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null || ! command -v xauth >/dev/null \
-   || ! /usr/bin/python3 -c 'import pyftpdlib' 2>/dev/null; then
-  apt-get update -qq
-  DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-complete xvfb xauth python3-pyftpdlib >/dev/null
-fi
+bash install.sh
 dotnet build tests/Tests.csproj -nologo -v q
 export MONO_IOMAP=all
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
