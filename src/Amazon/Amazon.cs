@@ -257,11 +257,11 @@ namespace WelviTix.Amazon
                 Uri uri = new Uri(strEndpoint);
                 StringBuilder query = new StringBuilder();
                 foreach (KeyValuePair<string, string> kvp in param) {
-                    query.Append(query.Length > 0 ? "&" : "").Append(Kodieren(kvp.Key)).Append('=').Append(Kodieren(kvp.Value));
+                    query.Append(query.Length > 0 ? "&" : "").Append(Uri.EscapeDataString(kvp.Key)).Append('=').Append(Uri.EscapeDataString(kvp.Value));
                 }
                 string zeichen = String.Format("POST\n{0}\n{1}\n{2}", uri.Host.ToLowerInvariant() + (uri.IsDefaultPort ? "" : ":" + uri.Port), uri.AbsolutePath, query);
                 using (HMACSHA256 hmac = new HMACSHA256(Encoding.UTF8.GetBytes(strSecretKey))) {
-                    query.Append("&Signature=").Append(Kodieren(Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(zeichen)))));
+                    query.Append("&Signature=").Append(Uri.EscapeDataString(Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(zeichen)))));
                 }
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(uri.GetLeftPart(UriPartial.Path) + (feed != null ? "?" + query : ""));
                 request.Method = "POST";
@@ -279,12 +279,12 @@ namespace WelviTix.Amazon
                     stream.Write(body, 0, body.Length);
                 }
                 using (WebResponse response = request.GetResponse()) {
-                    return Bytes(response.GetResponseStream());
+                    return Funktionen.ReadFullStream(response.GetResponseStream(), 0);
                 }
             } catch (WebException webex) {
                 string fehler = webex.Message;
                 if (webex.Response != null) {
-                    XmlDocument doc = Xml(Bytes(webex.Response.GetResponseStream()));
+                    XmlDocument doc = Xml(Funktionen.ReadFullStream(webex.Response.GetResponseStream(), 0));
                     XmlNode code = doc == null ? null : doc.SelectSingleNode("//*[local-name()='Error']/*[local-name()='Code']");
                     XmlNode message = doc == null ? null : doc.SelectSingleNode("//*[local-name()='Error']/*[local-name()='Message']");
                     if (code != null) {
@@ -297,28 +297,6 @@ namespace WelviTix.Amazon
             }
             Fehler = true;
             return null;
-        }
-
-        private static byte[] Bytes(Stream stream)
-        {
-            using (MemoryStream ms = new MemoryStream()) {
-                stream.CopyTo(ms);
-                return ms.ToArray();
-            }
-        }
-
-        /// <summary> Percent-encoding as RFC 3986 (all but A-Z a-z 0-9 - _ . ~, UTF-8) </summary>
-        private static string Kodieren(string wert)
-        {
-            StringBuilder sb = new StringBuilder();
-            foreach (byte b in Encoding.UTF8.GetBytes(wert ?? "")) {
-                if ((b >= 'A' && b <= 'Z') || (b >= 'a' && b <= 'z') || (b >= '0' && b <= '9') || b == '-' || b == '_' || b == '.' || b == '~') {
-                    sb.Append((char)b);
-                } else {
-                    sb.AppendFormat("%{0:X2}", b);
-                }
-            }
-            return sb.ToString();
         }
         #endregion
 
