@@ -1,7 +1,9 @@
 using System;
 using System.Data;
 using System.Drawing;
+using System.Globalization;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using WelviTix.Artikelbaumeditor;
 using Xunit;
@@ -39,9 +41,13 @@ namespace WelviTix.Tests
                          "(901, 'BAUM-1', 'Baumtest eins', null, 1, '2020-01-01T00:00:00'), (902, 'BAUM-2', 'Baumtest zwei', '20', 1, '2020-01-01T00:00:00')");
             Umgebung.Argumente();
             Program.Verbinden();
-            FormArtikelbaum form = new FormArtikelbaum();
+            // A separator at the end of the extra fields adds no column.
+            string felder = Option.GetOption("ArtikelzuordnungenFelder");
+            Option.SetOption("ArtikelzuordnungenFelder", felder + ", ");
+            FormArtikelbaum form = null;
             try
             {
+                form = new FormArtikelbaum();
                 Assert.True(form.LoadedSuccessfully());
                 Assert.StartsWith("Artikelbaumeditor: 4 Gruppen,", form.Text);
                 form.Show();
@@ -89,7 +95,8 @@ namespace WelviTix.Tests
             }
             finally
             {
-                form.Close();
+                form?.Close();
+                Option.SetOption("ArtikelzuordnungenFelder", felder);
                 Umgebung.Sql("delete from ART where Artikelnummer like 'BAUM-%'");
             }
         }
@@ -119,7 +126,8 @@ namespace WelviTix.Tests
 
         [Theory]
         [InlineData("Name", "Becher", "Name like '%Becher%'", 1)]
-        [InlineData("Menge", "5", "Menge = 5", 1)]
+        [InlineData("Menge", "5", "Menge = '5'", 1)]
+        [InlineData("Preis", "2,5", "Preis = '2,5'", 1)]
         [InlineData("Menge", ">= 5", "Menge >= '5' ", 2)]
         [InlineData("Menge", "<", "", 3)]
         [InlineData("Datum", "3.7.2024", " (Datum >= '{0}') and (Datum < '{1}') ", 1)]
@@ -127,26 +135,63 @@ namespace WelviTix.Tests
         [InlineData("Datum", "3/7/2024", "", 3)]
         public void FilterzeileFiltertNachTextZahlUndDatum(string spalte, string text, string filter, int zeilen)
         {
+            CultureInfo kultur = Thread.CurrentThread.CurrentCulture;
+            // on a German system, as the program runs at the user's
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                DataTable dt = new DataTable();
+                dt.Columns.Add("Name", typeof(string));
+                dt.Columns.Add("Menge", typeof(int));
+                dt.Columns.Add("Datum", typeof(DateTime));
+                dt.Columns.Add("Preis", typeof(float));
+                dt.Rows.Add("Becher", 5, new DateTime(2024, 7, 3, 10, 0, 0), 2.5f);
+                dt.Rows.Add("Teller", 8, new DateTime(2024, 7, 4, 9, 0, 0), 8f);
+                dt.Rows.Add("Tasse", 2, new DateTime(2024, 7, 1), 2f);
+                Panel panel = new Panel();
+                object zeile = Filterzeile(dt, panel);
+
+                panel.Controls["Filter.dgv." + spalte + "." + dt.Columns[spalte].Ordinal].Text = text;
+                string ergebnis = (string)zeile.GetType().GetMethod("GenFilterString").Invoke(zeile, null);
+
+                Assert.Equal(string.Format(filter, new DateTime(2024, 7, 3), new DateTime(2024, 7, 4)), ergebnis);
+                Assert.Equal(zeilen, new DataView(dt) { RowFilter = ergebnis }.Count);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = kultur;
+            }
+        }
+
+        [Fact]
+        public void FilterzeileLeertBoxenMitEnterUndLegtBoxFuerNeueSpalteAn()
+        {
             DataTable dt = new DataTable();
             dt.Columns.Add("Name", typeof(string));
             dt.Columns.Add("Menge", typeof(int));
-            dt.Columns.Add("Datum", typeof(DateTime));
-            dt.Rows.Add("Becher", 5, new DateTime(2024, 7, 3, 10, 0, 0));
-            dt.Rows.Add("Teller", 8, new DateTime(2024, 7, 4, 9, 0, 0));
-            dt.Rows.Add("Tasse", 2, new DateTime(2024, 7, 1));
             Panel panel = new Panel();
+            object zeile = Filterzeile(dt, panel);
+            zeile.GetType().GetMethod("SetDataGridViewEventHandler").Invoke(zeile, new object[] { true });
+
+            Control box = panel.Controls["Filter.dgv.Name.0"];
+            box.Text = "Becher";
+            panel.Controls["Filter.dgv.Menge.1"].Text = "5";
+            box.Tag.GetType().GetMethod("TextBox_KeyPress", privat).Invoke(box.Tag, new object[] { box, new KeyPressEventArgs((char)Keys.Enter) });
+            Assert.Equal(new[] { "", "" }, new[] { box.Text, panel.Controls["Filter.dgv.Menge.1"].Text });
+
+            ((DataGridView)panel.Controls["dgv"]).Columns.Add("Neu", "Neu");
+            Assert.NotNull(panel.Controls["Filter.dgv.Neu.2"]);
+        }
+
+        /// <summary> A grid for the table's columns in the panel, with its filter line. </summary>
+        private static object Filterzeile(DataTable dt, Panel panel)
+        {
             DataGridView dgv = new DataGridView { Name = "dgv" };
             panel.Controls.Add(dgv);
             foreach (DataColumn dc in dt.Columns)
                 dgv.Columns.Add(new DataGridViewTextBoxColumn { Name = dc.ColumnName, DataPropertyName = dc.ColumnName, ValueType = dc.DataType });
             Type typ = typeof(FormArtikelbaum).Assembly.GetType("WelviTix.Artikelbaumeditor.DgvFilterLine");
-            object zeile = Activator.CreateInstance(typ, dgv, panel, null);
-
-            panel.Controls["Filter.dgv." + spalte + "." + dgv.Columns[spalte].Index].Text = text;
-            string ergebnis = (string)typ.GetMethod("GenFilterString").Invoke(zeile, null);
-
-            Assert.Equal(string.Format(filter, new DateTime(2024, 7, 3), new DateTime(2024, 7, 4)), ergebnis);
-            Assert.Equal(zeilen, new DataView(dt) { RowFilter = ergebnis }.Count);
+            return Activator.CreateInstance(typ, dgv, panel, null);
         }
     }
 }

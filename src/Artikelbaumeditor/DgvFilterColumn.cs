@@ -70,7 +70,7 @@ namespace WelviTix.Artikelbaumeditor
         {
             // Clearing every box raises TextChanged for each box, which removes the box filters;
             // the Filter text is kept.
-            if (e.KeyChar == '\n')
+            if (e.KeyChar == (char)Keys.Enter)
             {
                 // Gesamten Text löschen
                 foreach (DictionaryEntry de in dgvFilterLine.GetDgvFilterColums)

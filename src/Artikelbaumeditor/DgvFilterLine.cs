@@ -179,7 +179,7 @@ namespace WelviTix.Artikelbaumeditor
                         string stype = dgvfCol.dgvCol.ValueType.ToString();
                         switch (stype)
                         {
-                            case "System.float":
+                            case "System.Single":
                             case "System.Boolean":
                             case "System.Int32":
                             case "System.Int64":
@@ -193,8 +193,10 @@ namespace WelviTix.Artikelbaumeditor
                                 }
                                 else
                                 {
+                                    // Quoted like the operand above, so text or a decimal comma
+                                    // is converted by the table's culture.
                                     sRet += sAndString + dgvfCol.dgvCol.DataPropertyName + 
-                                            " = " + sFilterVar;
+                                            " = '" + sFilterVar.Replace("'", "''") + "'";
                                 }
                                 break;
                             case "System.DateTime":
@@ -370,7 +372,7 @@ namespace WelviTix.Artikelbaumeditor
 
         public void FilterPosActualize()
         {
-            FilterPosActualize(0);
+            FilterPosActualize(sdgvGrid.HorizontalScrollingOffset);
         }
 
         /// <summary>
@@ -449,7 +451,7 @@ namespace WelviTix.Artikelbaumeditor
                 ptRight.Y = sdgvGrid.Location.Y - sdgvGrid.ColumnHeadersHeight;
                 // The label extends 100 pixels past the grid's right edge to cover the remaining
                 // header strip.
-                szRight.Width = sdgvGrid.Size.Width - iRightCoord + 100;
+                szRight.Width = sdgvGrid.Location.X + sdgvGrid.Size.Width - iRightCoord + 100;
                 szRight.Height = sdgvGrid.ColumnHeadersHeight;
 
                 if (lblRight != null)
@@ -486,7 +488,7 @@ namespace WelviTix.Artikelbaumeditor
                 DgvFilterColumn dgvfilterCol = dgvFilterLine.GetDgvFilterColumn(e.Column.Index);
                 if (dgvfilterCol == null)
                 {
-                    dgvFilterLine.AddNewFilterBox(e.Column);
+                    dgvGrid.Parent.Controls.Add(dgvFilterLine.AddNewFilterBox(e.Column).txtFilter);
                 }
             }
         }

@@ -25,7 +25,8 @@ namespace WelviTix.Artikelbaumeditor
 
     private const char   cTrennChar = ',';
     private string sTrennChar = ((char)cTrennChar).ToString();
-    private char[] arrchrTrenner = new char[] { cTrennChar };
+    // Stored lists may also be separated by semicolons or spaces, as the drop handler accepts.
+    private char[] arrchrTrenner = new char[] { cTrennChar, ';', ' ' };
 
     private string feldArtikelnummer;
     private string feldShopgruppe;
@@ -98,13 +99,15 @@ namespace WelviTix.Artikelbaumeditor
       felderArtikelTabelle.Add(feldArtikelnummer, "Artikelnummer");
       felderArtikelTabelle.Add(feldShopgruppe, "Shopgruppe");
 
-      // The configured extra fields may be separated by commas, semicolons or spaces. A name equal
+      // The configured extra fields may be separated by commas, semicolons or spaces; the empty
+      // names that an empty option or a separator at either end gives are left out. A name equal
       // to the article number, the shop group or another entry makes Dictionary.Add throw and
       // stops the form from constructing.
       String[] arrCommaSeparatedInts = Regex.Split(Option.GetOption("ArtikelzuordnungenFelder"), "[,; ]+");
       foreach (string s in arrCommaSeparatedInts)
       {
-        felderArtikelTabelle.Add(s, s);
+        if (s != "")
+          felderArtikelTabelle.Add(s, s);
       }
 
       DataColumn dcSpalte;
@@ -122,12 +125,13 @@ namespace WelviTix.Artikelbaumeditor
     }
 
     /// <summary>
-    /// Only one previous cursor is stored. WechsleAnzeigeBaum calls this twice, so the restore
-    /// returns the wait cursor saved by the second call.
+    /// Only one previous cursor is stored. A second switch to the cursor already shown, as
+    /// WechsleAnzeigeBaum makes, keeps the one saved first, so the restore returns it.
     /// </summary>
     public void CursorWechseln(Cursor toCursor)
     {
-      poCursor = Cursor.Current;
+      if (Cursor.Current != toCursor)
+        poCursor = Cursor.Current;
       Cursor.Current = toCursor;
     }
 
@@ -205,6 +209,8 @@ namespace WelviTix.Artikelbaumeditor
       catch (Exception e)
       {
         log.ErrorFormat("Fehler: ({0})", e.Message);
+        MessageBox.Show(String.Format("Die Artikel konnten nicht vollständig geladen werden: {0}", e.Message), Application.ProductName,
+          MessageBoxButtons.OK, MessageBoxIcon.Error);
       }
       dgvArtikel.Visible = true;
     }
@@ -218,17 +224,20 @@ namespace WelviTix.Artikelbaumeditor
 
         WebRequest request = WebRequest.Create(strURLCategories);
         request.Credentials = CredentialCache.DefaultCredentials;
-        HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-        log.DebugFormat("Webservice response: {0}", response.StatusDescription);
+        // Closing the response also closes its stream and reader, on every path.
+        using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+        {
+          log.DebugFormat("Webservice response: {0}", response.StatusDescription);
 
-        Stream dataStream = response.GetResponseStream();
-        StreamReader reader = new StreamReader(dataStream);
-        string responseFromServer = reader.ReadToEnd();
+          Stream dataStream = response.GetResponseStream();
+          StreamReader reader = new StreamReader(dataStream);
+          string responseFromServer = reader.ReadToEnd();
 
-        reader.Close();
-        dataStream.Close();
-        response.Close();
-        return responseFromServer;
+          reader.Close();
+          dataStream.Close();
+          response.Close();
+          return responseFromServer;
+        }
       }
       catch (WebException webex)
       {
@@ -239,6 +248,7 @@ namespace WelviTix.Artikelbaumeditor
         {
           log.ErrorFormat("Status Code : {0}", Convert.ToInt32(((HttpWebResponse)webex.Response).StatusCode));
           log.ErrorFormat("Status Description : {0}", ((HttpWebResponse)webex.Response).StatusDescription);
+          webex.Response.Close();
         }
       }
       catch (Exception ex)
@@ -281,9 +291,15 @@ namespace WelviTix.Artikelbaumeditor
             bcTreeNode = nodeRoot.BackColor;
 
             tvGruppen.BeginUpdate();
-            JsonArray arrNodes = (JsonArray)jsonObject["nodes"];
-            JsonShowNodes(arrNodes, 1, nodeRoot);
-            tvGruppen.EndUpdate();
+            try
+            {
+              JsonArray arrNodes = (JsonArray)jsonObject["nodes"];
+              JsonShowNodes(arrNodes, 1, nodeRoot);
+            }
+            finally
+            {
+              tvGruppen.EndUpdate();
+            }
           }
         }
       }
@@ -306,11 +322,10 @@ namespace WelviTix.Artikelbaumeditor
           JsonObject jsObjDaten = (JsonObject)v["data"];
           if (jsObjDaten.Contains("Nummer"))
           {
-            // Casting a missing "Bezeichnung" to JsonObject gives null, and the next Contains
-            // throws. The exception ends the whole load in LoadSortiment's catch, leaving the tree
-            // partly built.
+            // Casting a missing "Bezeichnung" to JsonObject gives null; such an entry is skipped
+            // like one without a German name, and the other categories are still added.
             JsonObject jsObjBezeichnung = (JsonObject)jsObjDaten["Bezeichnung"];
-            if (jsObjBezeichnung.Contains("de"))
+            if (jsObjBezeichnung != null && jsObjBezeichnung.Contains("de"))
             {
               string nodeNr = (string)jsObjDaten["Nummer"];
               string nodeName = (string)jsObjBezeichnung["de"];
@@ -457,8 +472,8 @@ namespace WelviTix.Artikelbaumeditor
           if (drActualDataRow[feldShopgruppe] != DBNull.Value)
           {
             // Delete removes only the currently marked tree node (tnActual) from each selected
-            // row. It splits on commas alone, so semicolon- or space-separated entries compare
-            // whole and are not removed. Example: "3,7,9" with node 7 gives "3,9".
+            // row. It splits on commas, semicolons and spaces, and writes the rest comma-joined.
+            // Example: "3; 7;9" with node 7 gives "3,9".
             String[] lstrGruppen = ((string)drActualDataRow[feldShopgruppe]).Split(arrchrTrenner, StringSplitOptions.RemoveEmptyEntries);
 
             string lstrActualGruppen = "";

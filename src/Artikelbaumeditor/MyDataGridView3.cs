@@ -25,11 +25,16 @@ namespace WelviTix.Artikelbaumeditor {
 			var rowIndex = this.HitTest(e.X, e.Y).RowIndex;
 			// A press on an already selected row skips the base so the selection is not narrowed
 			// to that row.
-			_hitSelected = rowIndex >= 0 && SelectedRows.Contains(Rows[rowIndex]);
+			_hitSelected = AllowMultiRowDrag && rowIndex >= 0 && SelectedRows.Contains(Rows[rowIndex]);
+			// Kept for mouse up, and the system drag box around the press for the move check.
+			lastLeftMouseDownArgs = e;
+			dragBoxFromMouseDown = new Rectangle(new Point(e.X - SystemInformation.DragSize.Width / 2, e.Y - SystemInformation.DragSize.Height / 2), SystemInformation.DragSize);
 			if (!_hitSelected) base.OnMouseDown(e);
 		}
 
 		protected override void OnMouseUp(MouseEventArgs e) {
+			// A click without a drag gets its held-back press, so it selects as a normal press would.
+			if (_hitSelected) base.OnMouseDown(lastLeftMouseDownArgs);
 			// Cleared so that later moves without a new press on a selected row do not start a
 			// drag.
 			_hitSelected = false;
@@ -37,9 +42,11 @@ namespace WelviTix.Artikelbaumeditor {
 		}
 
 		protected override void OnMouseMove(MouseEventArgs e) {
-			if (_hitSelected) {
+			if (_hitSelected && !dragBoxFromMouseDown.Contains(e.X, e.Y)) {
 				// Drags all selected rows, not only the pressed one.
 				this.DoDragDrop(SelectedRows, DragDropEffects.Copy);
+				// The drag loop takes the release, so mouse up does not come to clear the flag.
+				_hitSelected = false;
 			} else {
 				base.OnMouseMove(e);
 			}
