@@ -22,6 +22,8 @@ namespace WelviTix.Tests
         {
             string ftp = Umgebung.FtpStarten();
             Dateien(ftp);
+            // A stored document whose name is an absolute path is written to Ablage by its file name.
+            Umgebung.Sql("update DOKUMENT set Dateiname='/fremd/Datenblatt_1000.pdf' where JournalID=1");
             Umgebung.Argumente("-init");
             Assert.True(Program.Uebertragen());
 
@@ -203,6 +205,7 @@ namespace WelviTix.Tests
             Umgebung.Sql("delete from KALKULAT where Nummer='T3S'");
             Umgebung.Sql("delete from JOURNAL where ID=9307");
             Umgebung.Sql("delete from JOURNALLINK where JournalID=9307");
+            Umgebung.Sql("update DOKUMENT set Dateiname='Datenblatt_1000.pdf' where JournalID=1");
             Umgebung.Sql("update ARPREIS set Preis=4.5 where Artikelnummer='2000' and TypNummer='1' and Menge=0");
             Option.SetOption("FtpServer", "");
             Option.SetOption("LetzteUebertragung", letzte);

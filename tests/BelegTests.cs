@@ -143,6 +143,7 @@ namespace WelviTix.Tests
         [Theory]
         [InlineData("K0099", "K0100")]
         [InlineData("99", "100")]
+        [InlineData("K-99", "K-100")]
         public void ManuelleKundennummerFolgtAufDenLetztenSchluessel(string letzter, string naechster)
         {
             Umgebung.Sql("insert into KUNDEN (Nummer, Name) values ('" + letzter + "', 'Letzter')");

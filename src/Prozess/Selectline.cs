@@ -274,6 +274,7 @@ namespace WelviTix.Prozess
                         this.sqlArtikel = oXFakt.CreateQuery("");
                         this.sqlArtikel.SetSqlText(strSql);
                         this.sqlArtikel.OpenSql();
+                        this.sqlArtikel.CloseSql();
                         this.sqlArtikel = null;
                     }
                     catch
@@ -484,6 +485,7 @@ namespace WelviTix.Prozess
                 catch
                 {
                     SelectlineBeenden();
+                    return false;
                 }
             }
             return true;
@@ -524,7 +526,8 @@ namespace WelviTix.Prozess
             SortedList<string, object> arr = new SortedList<string, object>();
             for (int i = 0; i < arrBelegtypen.Count; i++)
             {
-                arr.Clear();
+                // Each type keeps a list of its own.
+                arr = new SortedList<string, object>();
                 belegtyp = arrBelegtypen.get_BelegTyp(i);
                 arr["AdressBlobKey"] = belegtyp.AdressBK;
                 arr["BelegAuswer"] = belegtyp.AuswertKennzeichen;
@@ -567,7 +570,7 @@ namespace WelviTix.Prozess
             while (!Convert.ToBoolean(tabellen.EoF()))
             {
                 nummer = SelectlineGetField(ref tabellen, "BELARTEN", "Belegtyp").ToString();
-                arr.Clear();
+                arr = new SortedList<string, object>();
                 foreach (KeyValuePair<string, string> item in arrFelder)
                 {
                     arr[item.Value] = SelectlineGetField(ref tabellen, "BELARTEN", item.Key);
@@ -1481,6 +1484,7 @@ namespace WelviTix.Prozess
                 varArtikel.AddDaten(new WelviTix.Daten.Daten("Zubehoer", SelectlineGetField(ref sqlZubehoer, "ARTALTER", "AlternativArtikel")));
                 sqlZubehoer.Next();
             }
+            sqlZubehoer.CloseSql();
         }
 
 
@@ -1493,7 +1497,7 @@ namespace WelviTix.Prozess
             Sql sql = new Sql();
             string strSql = "";
 
-            OleQuery sqlZubehoer;
+            OleQuery sqlZubehoer = null;
 
             System.Collections.ArrayList zubehoer0 = new System.Collections.ArrayList();
             System.Collections.ArrayList zubehoer1 = new System.Collections.ArrayList();
@@ -1527,6 +1531,7 @@ namespace WelviTix.Prozess
                     zubehoer1.Add(SelectlineGetField(ref sqlZubehoer, "ZUBEHOER", "ArtArtikelnummer"));
                     sqlZubehoer.Next();
                 }
+                sqlZubehoer.CloseSql();
                 // The accessory numbers from ZUBEHOER are appended to the comma-separated Gruppe
                 // attribute with spaces removed. Example: Gruppe "10, 20" and accessory "A5" give
                 // "10,20,A5". Any error leaves Gruppe unchanged.
@@ -1537,8 +1542,10 @@ namespace WelviTix.Prozess
                 varArtikel.AddAttribut("Gruppe", Funktionen.Implode(",", zubehoer0));
 
             }
-            catch
+            catch (Exception ex)
             {
+                log.WarnFormat("SQL Abfrage fehlerhaft: {0} ({1})", strSql, ex.Message);
+                if (sqlZubehoer != null) sqlZubehoer.CloseSql();
             }
         }
 
@@ -1627,6 +1634,7 @@ namespace WelviTix.Prozess
                 }
                 sqlSteuer.Next();
             }
+            sqlSteuer.CloseSql();
         }
 
         /// <summary>
@@ -1742,6 +1750,7 @@ namespace WelviTix.Prozess
             catch
             {
                 MessageBox.Show("Preisgruppen konnten nicht ermittelt werden.", string.Format("Artikel '{0}'",strArtikelnummer), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                sqlPreise.CloseSql();
                 return;
             }
             while (!Convert.ToBoolean(sqlGruppen.EoF()))
@@ -1753,6 +1762,7 @@ namespace WelviTix.Prozess
                 arrPreisgruppen.Add(strGruppenummer, strZusatz == "BRUTTO");
                 sqlGruppen.Next();
             }
+            sqlGruppen.CloseSql();
 
             // For the price nodes below, LP and KP are taken from the ERP's Listenpreis and from
             // SL_fnKalkpreis, which is evaluated with the client currency and rundungFaktep.
@@ -2304,6 +2314,7 @@ namespace WelviTix.Prozess
                 // followed by the article number.
                 sql.AddWhere(string.Format("TEXT.BLOBKEY='{0}{1}'", SqlString(Option.GetOption("SelectlineLangtext")), SqlString(strArtikelnummer)));
                 strSql = sql.GetSql();
+                sqlText.CloseSql();
                 sqlText = oXFakt.CreateQuery("");
                 sqlText.SetSqlText(strSql);
                 sqlText.OpenSql();
@@ -2320,6 +2331,7 @@ namespace WelviTix.Prozess
                 sql.AddSelect("TEXT", new string[] { "TEXT", "HTMLText" });
                 sql.AddWhere(string.Format("TEXT.BLOBKEY='{0}{1}'", SqlString(Option.GetOption("SelectlineKurztext")), SqlString(strArtikelnummer)));
                 strSql = sql.GetSql();
+                sqlText.CloseSql();
                 sqlText = oXFakt.CreateQuery("");
                 sqlText.SetSqlText(strSql);
                 sqlText.OpenSql();
@@ -3377,9 +3389,9 @@ namespace WelviTix.Prozess
             }
 
             oTabelle = oXFakt.CreateTable(strTabelle);
-            // The loop retries without limit. Any exception from LastKey, Append, PutField or Post
-            // resets the partial key and starts again from a fresh LastKey.
-            while (true) // z.Zt. ein kleiner Bug in der Selectline 14, widerspricht der COM API eine endlosschleife
+            // Any exception from LastKey, Append, PutField or Post resets the partial key and starts
+            // again from a fresh LastKey, up to ten times; then the exception goes to the caller.
+            for (int versuch = 1; ; versuch++) // z.Zt. ein kleiner Bug in der Selectline 14, widerspricht der COM API eine endlosschleife
             {
                 try
                 {
@@ -3415,7 +3427,10 @@ namespace WelviTix.Prozess
                         else
                         {
                             // A character outside the three classes stops the carry at that
-                            // position.
+                            // position: the carry's '1' goes before it, and it and the characters
+                            // to its left are copied back. Example: "AB-99" gives "AB-100".
+                            overflow = true;
+                            ab = i;
                             break;
                         }
                         int nextIndex = arrAktuell.IndexOfValue(buchstabe);
@@ -3457,6 +3472,7 @@ namespace WelviTix.Prozess
                 }
                 catch
                 {
+                    if (versuch == 10) throw;
                     strLastKey = "";
                     neuerKey.Clear();
                     continue;
@@ -4338,7 +4354,7 @@ namespace WelviTix.Prozess
             string ort = "";
             // Without a stored document body, a relative name is resolved in the client's document
             // folder below the data path, and an absolute path is used as it is. A stored body is
-            // written to AllgemeinOrdner and that copy is uploaded.
+            // written to AllgemeinOrdner under the name's file part and that copy is uploaded.
             if (!fullpath && (dokument == null || dokument.Length == 0))
             {
                 ort = Option.GetOption("SelectlineDatenpfad", "") + @"\..\System\";
@@ -4351,7 +4367,7 @@ namespace WelviTix.Prozess
             }
             else if (dokument != null && dokument.Length > 0)
             {
-                ort = Option.GetOption("AllgemeinOrdner", "") + @"\" + name;
+                ort = Option.GetOption("AllgemeinOrdner", "") + @"\" + Path.GetFileName(name);
                 FileStream fs = new FileStream(ort, FileMode.Create, FileAccess.ReadWrite);
                 BinaryWriter bw = new BinaryWriter(fs);
                 bw.Write(dokument);
