@@ -159,23 +159,22 @@ namespace WelviTix
 
         /// <summary>
         /// Writes one file per record ("artikel_&lt;Nummer&gt;.xml" ...) into Ablage and uploads it
-        /// when an FTP server is set; a failed upload is logged and counts as an error.
+        /// when an FTP server is set; a failed write or upload is logged and counts as an error.
         /// </summary>
         private static void Schreiben(Selectline sl, Xml xml, List<Daten.Daten> liste, string strPraefix, Action<Daten.Daten> schreiben)
         {
             foreach (Daten.Daten daten in liste)
             {
                 xml.Datei = strPraefix + daten.GetAttribut("Nummer") + ".xml";
-                schreiben(daten);
-                if (sl.Ftp == null)
-                    continue;
                 try
                 {
-                    sl.Ftp.Upload(xml.Pfad, xml.Datei);
+                    schreiben(daten);
+                    if (sl.Ftp != null)
+                        sl.Ftp.Upload(xml.Pfad, xml.Datei);
                 }
                 catch (Exception ex)
                 {
-                    log.ErrorFormat("Upload {0}: {1}", xml.Datei, ex.Message);
+                    log.ErrorFormat("{0}: {1}", xml.Datei, ex.Message);
                     sl.Fehler = true;
                 }
             }

@@ -143,14 +143,14 @@ namespace WelviTix.Tests
             }
         }
 
-        private static Daten.Daten Artikel(string nummer, string produktId, double steuer, object preis)
+        private static Daten.Daten Artikel(string nummer, string produktId, double steuer, object preis, string sprache = "de")
         {
             Daten.Daten artikel = new Daten.Daten("Artikel");
             artikel.AddAttribut("Nummer", nummer);
             artikel.AddDaten(new Daten.Daten("ProduktId", produktId));
             artikel.AddDaten(new Daten.Daten("Steuer", steuer));
             artikel.AddDaten(new Daten.Daten("Menge", 5));
-            artikel.AddDaten("Text").AddAttribut("Sprache", "de");
+            artikel.AddDaten("Text").AddAttribut("Sprache", sprache);
             if (preis != null)
             {
                 Daten.Daten varPreis = artikel.AddDaten("Preis");
@@ -174,7 +174,8 @@ namespace WelviTix.Tests
                 amazon.Amazon = new Amazon.Amazon();
                 List<string> protokoll = Protokoll(() =>
                 {
-                    amazon.Artikel(new List<Daten.Daten> { Artikel("A-1", "4000000000001", 19.0, 12.521), Artikel("A-2", "", 7.0, null) });
+                    // A-1 has no German text
+                    amazon.Artikel(new List<Daten.Daten> { Artikel("A-1", "4000000000001", 19.0, 12.521, "en"), Artikel("A-2", "", 7.0, null) });
                     amazon.Report();
                 });
 

@@ -155,6 +155,8 @@ namespace WelviTix.Tests
             using (FileStream stream = File.OpenRead(xml.Pfad))
                 gelesen = (Dataset)new XmlSerializer(typeof(Dataset)).Deserialize(stream);
             Assert.Equal(new[] { "Artikelnummer=1000", "Bezeichnung=Kaffeebecher", "Artikelnummer=2000", "Bezeichnung=Untersetzer" }, gelesen.Rows.SelectMany(r => r).Select(c => c.Key + "=" + c.Value));
+            // A file that can't be written is an error for the caller.
+            Assert.ThrowsAny<Exception>(() => new Xml { Ablage = Path.Combine(Umgebung.Ordner, "gibtsnicht"), Datei = "datenliste.xml" }.Write(dataset, typeof(Dataset)));
 
             Dataset leer = new Dataset();
             sl.GetDatenliste(ref leer, "Artikelnummer", "select Artikelnummer from ART where Artikelnummer='gibtsnicht'");

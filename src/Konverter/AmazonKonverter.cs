@@ -194,8 +194,9 @@ namespace WelviTix.Konverter
                 product.DescriptionData = new AMWS.Envelope.ProductDescriptionData();
                 AMWS.Envelope.ProductDescriptionData descr = product.DescriptionData;
 
-                descr.Title = Funktionen.NullIfEmpty(varArtikel.GetDaten("Text", "Sprache", "de").GetWert("Bezeichnung"));
-                descr.Description = Funktionen.NullIfEmpty(varArtikel.GetDaten("Text", "Sprache", "de").GetWert("Langtext"));
+                // An article without a German text goes out without title and description.
+                descr.Title = Funktionen.NullIfEmpty(varArtikel.GetDaten("Text", "Sprache", "de")?.GetWert("Bezeichnung"));
+                descr.Description = Funktionen.NullIfEmpty(varArtikel.GetDaten("Text", "Sprache", "de")?.GetWert("Langtext"));
                 descr.Manufacturer = Funktionen.NullIfEmpty(varArtikel.GetWert("Hersteller"));
             }
             amazon.Write();

@@ -55,8 +55,9 @@ namespace WelviTix.Konverter
 
         protected void gzip(string filename) 
         {
+            FileStream fsIn = null;
             try {
-                FileStream fsIn = new FileStream(filename, FileMode.Open);
+                fsIn = new FileStream(filename, FileMode.Open);
                 FileStream fsOut;
                 byte[] byLen;
 
@@ -92,7 +93,9 @@ namespace WelviTix.Konverter
                 log.Debug("gzip: path specified a file that is read-only, the path is a directory, or caller does not have the required permissions.");
             } catch (IndexOutOfRangeException) {
                 log.Debug("gzip: You must provide parameters for MyGZIP.");
-            } 
+            } finally {
+                if (fsIn != null) fsIn.Close();
+            }
         }
     
         protected void gunzip(string filename)
@@ -101,8 +104,9 @@ namespace WelviTix.Konverter
                 return;
             }
 
+            FileStream fsIn = null;
             try {
-                FileStream fsIn = new FileStream(filename, System.IO.FileMode.Open);
+                fsIn = new FileStream(filename, System.IO.FileMode.Open);
                 FileStream fsOut;
                 System.IO.Compression.GZipStream gzip = new System.IO.Compression.GZipStream(fsIn, System.IO.Compression.CompressionMode.Decompress);
                 byte[] byLen = Funktionen.ReadFullStream(gzip, 0);
@@ -135,14 +139,17 @@ namespace WelviTix.Konverter
                 log.Debug("gunzip: path specified a file that is read-only, the path is a directory, or caller does not have the required permissions.");
             } catch (IndexOutOfRangeException) {
                 log.Debug("gunzip: You must provide parameters for MyGZIP.");
-            } 
+            } finally {
+                if (fsIn != null) fsIn.Close();
+            }
         }
     
         protected void encrypt(string filename)
         {
+            FileStream fsIn = null;
+            FileStream fsOut = null;
             try {
-                FileStream fsIn = new FileStream(filename, System.IO.FileMode.Open);
-                FileStream fsOut;
+                fsIn = new FileStream(filename, System.IO.FileMode.Open);
                 byte[] byLen;
 
                 byLen = Funktionen.ReadFullStream(fsIn, 0);
@@ -169,9 +176,14 @@ namespace WelviTix.Konverter
                 }
             } catch (System.Security.Cryptography.CryptographicException ex) {
                 log.DebugFormat("encrypt: A Cryptographic error occurred: {0}", ex.Message);
+                throw;
             } catch (UnauthorizedAccessException ex) {
                 log.DebugFormat("encrypt: A file access error occurred: {0}", ex.Message);
-            } 
+                throw;
+            } finally {
+                if (fsIn != null) fsIn.Close();
+                if (fsOut != null) fsOut.Close();
+            }
         }
 
         protected void decrypt(string filename)
@@ -180,13 +192,14 @@ namespace WelviTix.Konverter
                 return;
             }
 
+            FileStream fsIn = null;
             try {
                 System.Security.Cryptography.TripleDESCryptoServiceProvider DES = new System.Security.Cryptography.TripleDESCryptoServiceProvider();
                 DES.Key = Funktionen.HexStringToBytes(Option.GetOption("SyOPSKey"));
                 DES.IV = new byte[8];
                 DES.Padding = System.Security.Cryptography.PaddingMode.PKCS7;
 
-                FileStream fsIn = new FileStream(filename, System.IO.FileMode.Open);
+                fsIn = new FileStream(filename, System.IO.FileMode.Open);
 
                 System.Security.Cryptography.CryptoStream cryptStream = new System.Security.Cryptography.CryptoStream(fsIn, DES.CreateDecryptor(), System.Security.Cryptography.CryptoStreamMode.Read);
                 byte[] byLen = Funktionen.ReadFullStream(cryptStream, 0);
@@ -204,9 +217,13 @@ namespace WelviTix.Konverter
                 }
             } catch (System.Security.Cryptography.CryptographicException ex) {
                 log.DebugFormat("decrypt: A Cryptographic error occurred: {0}", ex.Message);
+                throw;
             } catch (UnauthorizedAccessException ex) {
                 log.DebugFormat("decrypt: A file access error occurred: {0}", ex.Message);
-            } 
+                throw;
+            } finally {
+                if (fsIn != null) fsIn.Close();
+            }
 
         }
 

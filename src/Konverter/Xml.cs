@@ -37,6 +37,7 @@ namespace WelviTix.Konverter
 
 		public Daten.Beleg Beleg()
 		{
+			XmlReader oDaten = null;
 			try {
 				// Undoes write in reverse: write compresses first and then encrypts.
 				decrypt(Pfad);
@@ -46,7 +47,7 @@ namespace WelviTix.Konverter
 				oSettings.ConformanceLevel = ConformanceLevel.Fragment;
 				oSettings.IgnoreWhitespace = true;
 				oSettings.IgnoreComments = true;
-				XmlReader oDaten = XmlReader.Create(Pfad, oSettings);
+				oDaten = XmlReader.Create(Pfad, oSettings);
 				oBeleg = new Daten.Beleg();
 				// ReadSubtree makes Beleg depth 0 for ReadXmlNode.
 				oDaten.ReadToFollowing("Beleg");
@@ -64,6 +65,11 @@ namespace WelviTix.Konverter
 			catch (Exception e)
 			{
 				log.Debug(e.Message + Environment.NewLine + e.StackTrace);
+			}
+			finally
+			{
+				// Also on a parse error, so the file can be read or removed later.
+				if (oDaten != null) oDaten.Close();
 			}
 			return null;
 		}
@@ -240,10 +246,11 @@ namespace WelviTix.Konverter
 		{
 			XmlWriterSettings oSettings = new XmlWriterSettings();
 			oSettings.Indent = true;
+			FileStream oFile = null;
 			try
 			{
 				StreamWriter streamWriter = null;
-				FileStream oFile = File.Open(Pfad, FileMode.Create);
+				oFile = File.Open(Pfad, FileMode.Create);
 				streamWriter = new StreamWriter(oFile);
 
 				XmlWriter writer = XmlWriter.Create(streamWriter, oSettings);
@@ -286,25 +293,34 @@ namespace WelviTix.Konverter
 				log.ErrorFormat("write: {0}", e.Message);
 				throw new Exception("XML Datei kann nicht erzeugt werden.");
 			}
+			finally
+			{
+				// Releases the file also when writing failed.
+				if (oFile != null) oFile.Close();
+			}
 		}
 
 		/// <summary>
 		/// Serializes with XmlSerializer for the given type. No compression or encryption is
-		/// applied, and failures only go to the console.
+		/// applied; a failure goes to the console and on to the caller.
 		/// </summary>
 		public void Write(object ElnoRex, Type Schema)
 		{
 			XmlSerializer serializer = new XmlSerializer(Schema);
 			try
 			{
-				TextWriter writer = new StreamWriter(Pfad);
-				serializer.Serialize(writer, ElnoRex);
-				writer.Close();
+				// The writer is closed also when Serialize throws.
+				using (TextWriter writer = new StreamWriter(Pfad))
+				{
+					serializer.Serialize(writer, ElnoRex);
+					writer.Close();
+				}
 			}
 			catch (Exception e)
 			{
 				Console.WriteLine("Serialization Exception: {0}", e.Message);
 				Console.WriteLine("Serialization InnerException: {0}", e.InnerException);
+				throw;
 			}
 		}
 
