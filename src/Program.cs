@@ -113,7 +113,16 @@ namespace WelviTix
             foreach (Beleg beleg in belege)
             {
                 beleg.Typ = Option.GetOption("BelegBelegtyp");
-                boolFehler |= !sl.AddBeleg(beleg) || sl.Fehler;
+                try
+                {
+                    boolFehler |= !sl.AddBeleg(beleg) || sl.Fehler;
+                }
+                catch (Exception ex)
+                {
+                    // e.g. no free customer number; the other orders and the exports still run
+                    log.ErrorFormat("Beleg {0}: {1}", beleg.Id, ex.Message);
+                    boolFehler = true;
+                }
             }
             sl.Fehler = false;
 

@@ -3391,7 +3391,7 @@ namespace WelviTix.Prozess
             oTabelle = oXFakt.CreateTable(strTabelle);
             // Any exception from LastKey, Append, PutField or Post resets the partial key and starts
             // again from a fresh LastKey, up to ten times; then the exception goes to the caller.
-            for (int versuch = 1; ; versuch++) // z.Zt. ein kleiner Bug in der Selectline 14, widerspricht der COM API eine endlosschleife
+            for (int versuch = 1; ; versuch++) // z.Zt. ein kleiner Bug in der Selectline 14, widerspricht der COM API, daher mehrere Versuche
             {
                 try
                 {
