@@ -50,7 +50,7 @@ namespace WelviTix.Artikelbaumeditor
     private DataSet dsDataSet;
     private DataTable dtArtikel;
     private BindingSource bsArtikel;
-    private MyDataGridView4 dgvArtikel;
+    private MyDataGridView dgvArtikel;
     private GroupBox groupBoxOptionen;
     private Button btnKompletteListe;
     private Button btnBaumAufUndZu;
@@ -697,7 +697,7 @@ namespace WelviTix.Artikelbaumeditor
       this.btnBaumAufUndZu = new Button();
       this.chkDynTree = new CheckBox();
       this.chkGruppen = new CheckBox();
-      this.dgvArtikel = new MyDataGridView4();
+      this.dgvArtikel = new MyDataGridView();
       this.dsDataSet = new DataSet();
       this.dtArtikel = new DataTable();
       this.bsArtikel = new BindingSource(this.components);

@@ -9,7 +9,7 @@ namespace WelviTix.Artikelbaumeditor {
 	/// <summary>
 	/// DataGridView that allows drag and drop of rows in addition to internal sorting.
 	/// </summary>
-	public class MyDataGridView4 : DataGridView {
+	public class MyDataGridView : DataGridView {
 		private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
 		private bool _AllowMultiRowDrag;
