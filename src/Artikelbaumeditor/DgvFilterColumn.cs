@@ -73,7 +73,7 @@ namespace WelviTix.Artikelbaumeditor
             if (e.KeyChar == (char)Keys.Enter)
             {
                 // Gesamten Text löschen
-                foreach (DictionaryEntry de in dgvFilterLine.GetDgvFilterColums)
+                foreach (DictionaryEntry de in dgvFilterLine.GetDgvFilterColumns)
                 {
                     DgvFilterColumn dgvFilterCol = (DgvFilterColumn)de.Value;
                     dgvFilterCol.txtFilter.Text = "";
@@ -90,7 +90,7 @@ namespace WelviTix.Artikelbaumeditor
             DgvFilterLine pdgvFilterLine)
         {
             dgvCol = pdgvCol;
-            int iPrevIndax = dgvCol.DataGridView.TabIndex;
+            int iPrevIndex = dgvCol.DataGridView.TabIndex;
             bool bIsTabStop = dgvCol.DataGridView.TabStop;
             int iArrLength = pdgvFilterLine.GetFilterBoxesArray.Length;
 
@@ -104,10 +104,10 @@ namespace WelviTix.Artikelbaumeditor
             // Größe: 
             //      Höhe: Höhe der Column-Headers
             //      Breite: Breite der aktualisierten Column 
-            Size ptActual = new Size();
-            ptActual.Height = sdgvGrid.ColumnHeadersHeight;
-            ptActual.Width = pdgvCol.Width;
-            txtFilter.Size = ptActual;
+            Size szActual = new Size();
+            szActual.Height = sdgvGrid.ColumnHeadersHeight;
+            szActual.Width = pdgvCol.Width;
+            txtFilter.Size = szActual;
 
             txtFilter.Visible = true;
             txtFilter.Enabled = true;
@@ -116,7 +116,7 @@ namespace WelviTix.Artikelbaumeditor
 
             // The tab order follows the grid's TabIndex: the count of existing boxes is taken
             // before this box is added, so each new box gets the next number.
-            txtFilter.TabIndex = iPrevIndax + iArrLength + 1;
+            txtFilter.TabIndex = iPrevIndex + iArrLength + 1;
             txtFilter.TabStop = bIsTabStop;
             Name = "Filter." + sdgvGrid.Name + "." + dgvCol.Name + "." + pdgvCol.Index.ToString();
             txtFilter.Name = Name;

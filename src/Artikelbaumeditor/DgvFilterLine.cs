@@ -20,7 +20,7 @@ namespace WelviTix.Artikelbaumeditor
         private int iFieldCnt = 0;
         private string[] sarrFilterAttribut = { "<>", ">=", "<=", ">", "<", "=" };
         private string sDateParseFormat = "d.M.yyyy";
-        private Hashtable htDgvFilterColums = new Hashtable();
+        private Hashtable htDgvFilterColumns = new Hashtable();
         private Point ptLeft = new Point();
         private Size szLeft = new Size();
         private Point ptRight = new Point();
@@ -55,7 +55,7 @@ namespace WelviTix.Artikelbaumeditor
 
         ~DgvFilterLine()
         {
-            htDgvFilterColums.Clear();
+            htDgvFilterColumns.Clear();
         }
 
         public void AdaptGridCoord()
@@ -96,7 +96,7 @@ namespace WelviTix.Artikelbaumeditor
             DgvFilterColumn dgvfilterCol = new DgvFilterColumn(pdgvCol, this);
             // Keyed by column index; Hashtable.Add throws if a box already exists for that index,
             // so the ColumnAdded handler checks first.
-            htDgvFilterColums.Add(pdgvCol.Index, dgvfilterCol);
+            htDgvFilterColumns.Add(pdgvCol.Index, dgvfilterCol);
             FilterPosActualize();
             return dgvfilterCol;
         }
@@ -106,7 +106,7 @@ namespace WelviTix.Artikelbaumeditor
 
         public void Clear()
         {
-            htDgvFilterColums.Clear();
+            htDgvFilterColumns.Clear();
         }
 
         public string GenFilterString()
@@ -129,7 +129,7 @@ namespace WelviTix.Artikelbaumeditor
 
 
 
-            foreach (DictionaryEntry de in htDgvFilterColums)
+            foreach (DictionaryEntry de in htDgvFilterColumns)
             {
                 DgvFilterColumn dgvfCol = (DgvFilterColumn)de.Value;
                 bWithAttribut = false;
@@ -259,9 +259,9 @@ namespace WelviTix.Artikelbaumeditor
 
         public DgvFilterColumn GetDgvFilterColumn(int piIndex)
         {
-            if (htDgvFilterColums.ContainsKey(piIndex))
+            if (htDgvFilterColumns.ContainsKey(piIndex))
             {
-                return (DgvFilterColumn)htDgvFilterColums[piIndex];
+                return (DgvFilterColumn)htDgvFilterColumns[piIndex];
             }
             else
             {
@@ -281,11 +281,11 @@ namespace WelviTix.Artikelbaumeditor
             }
         }
 
-        public Hashtable GetDgvFilterColums
+        public Hashtable GetDgvFilterColumns
         {
             get
             {
-                return htDgvFilterColums;
+                return htDgvFilterColumns;
             }
         }
 
@@ -304,15 +304,13 @@ namespace WelviTix.Artikelbaumeditor
                                 : value.Trim();
                 // Setting Filter reapplies the full filter at once; DataSource must be a
                 // BindingSource or the cast throws.
-                string f = GenFilterString();
-                ((BindingSource)sdgvGrid.DataSource).Filter = f;
+                ((BindingSource)sdgvGrid.DataSource).Filter = GenFilterString();
             }
         }
 
         public void ActualizeFilter()
         {
-            string f = GenFilterString();
-            ((BindingSource)sdgvGrid.DataSource).Filter = f;
+            ((BindingSource)sdgvGrid.DataSource).Filter = GenFilterString();
         }
 
         // Alle TextBoxes (TextBox) in ein Array packen
@@ -321,10 +319,10 @@ namespace WelviTix.Artikelbaumeditor
             get
             {
                 ArrayList listFilterBoxes = new ArrayList();
-                foreach (DictionaryEntry de in htDgvFilterColums)
+                foreach (DictionaryEntry de in htDgvFilterColumns)
                 {
-                    DgvFilterColumn dgvCol = (DgvFilterColumn)de.Value;
-                    listFilterBoxes.Add(dgvCol.txtFilter);
+                    DgvFilterColumn dgvFilterCol = (DgvFilterColumn)de.Value;
+                    listFilterBoxes.Add(dgvFilterCol.txtFilter);
                 }
                 return (TextBox[])listFilterBoxes.ToArray(typeof(TextBox));
             }
@@ -364,10 +362,9 @@ namespace WelviTix.Artikelbaumeditor
 
         public string KoorRight()
         {
-            string sRet = "lblRight: X,Y=" + ptRight.X + "," + ptRight.Y +
+            return "lblRight: X,Y=" + ptRight.X + "," + ptRight.Y +
                            "   W,H=" + szRight.Width + "," + szRight.Height +
                            "    FieldCnt=" + iFieldCnt.ToString();
-            return sRet;
         }
 
         public void FilterPosActualize()
@@ -531,8 +528,6 @@ namespace WelviTix.Artikelbaumeditor
                 DgvFilterLine dgvFilterLine = (DgvFilterLine)dgvGrid.Tag;
                 if (dgvFilterLine != null)
                 {
-                    int iNew = e.NewValue;
-                    int iOld = e.OldValue;
                     // Only horizontal scrolling moves the boxes; vertical scrolling leaves the
                     // header strip unchanged.
                     dgvFilterLine.FilterPosActualize(e.NewValue);

@@ -24,7 +24,7 @@ namespace WelviTix.Artikelbaumeditor
     private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
     private const char   cTrennChar = ',';
-    private string sTrennChar = ((char)cTrennChar).ToString();
+    private string sTrennChar = cTrennChar.ToString();
     // Stored lists may also be separated by semicolons or spaces, as the drop handler accepts.
     private char[] arrchrTrenner = new char[] { cTrennChar, ';', ' ' };
 
@@ -103,8 +103,8 @@ namespace WelviTix.Artikelbaumeditor
       // names that an empty option or a separator at either end gives are left out. A name equal
       // to the article number, the shop group or another entry makes Dictionary.Add throw and
       // stops the form from constructing.
-      String[] arrCommaSeparatedInts = Regex.Split(Option.GetOption("ArtikelzuordnungenFelder"), "[,; ]+");
-      foreach (string s in arrCommaSeparatedInts)
+      String[] arrFelder = Regex.Split(Option.GetOption("ArtikelzuordnungenFelder"), "[,; ]+");
+      foreach (string s in arrFelder)
       {
         if (s != "")
           felderArtikelTabelle.Add(s, s);
@@ -360,9 +360,9 @@ namespace WelviTix.Artikelbaumeditor
       }
     }
     #endregion
-    private void DgvFilter_Changed(DataRow prdActual)
+    private void DgvFilter_Changed(DataRow pdrActual)
     {
-      drActualRow = prdActual;
+      drActualRow = pdrActual;
       ActualizeZeigeGruppen();
     }
 
@@ -388,7 +388,7 @@ namespace WelviTix.Artikelbaumeditor
       if (nodeAt != null)
       {
         DataGridViewSelectedRowCollection rows = (DataGridViewSelectedRowCollection)e.Data.GetData(typeof(DataGridViewSelectedRowCollection));
-        string daN = "";
+        string lstrGruppenAlt = "";
 
         foreach (DataGridViewRow row in rows)
         {
@@ -396,11 +396,11 @@ namespace WelviTix.Artikelbaumeditor
           // A drop adds the node to every selected row. The existing list may be separated by
           // spaces, commas or semicolons. It is rewritten comma-joined without blanks, so the LIKE
           // filter in tvGruppen_AfterSelect can find it.
-          daN = (rowDataRow[feldShopgruppe] == DBNull.Value) ? "" : ((string)rowDataRow[feldShopgruppe]).Trim();
+          lstrGruppenAlt = (rowDataRow[feldShopgruppe] == DBNull.Value) ? "" : ((string)rowDataRow[feldShopgruppe]).Trim();
           // The HashSet drops duplicates, so dropping onto an already assigned node writes an
           // unchanged list. Order after Join follows HashSet enumeration, so it is not guaranteed
           // to be the original order.
-          HashSet<string> hsGruppen = new HashSet<string>(System.Text.RegularExpressions.Regex.Split(daN, "[ ,;]+"));
+          HashSet<string> hsGruppen = new HashSet<string>(System.Text.RegularExpressions.Regex.Split(lstrGruppenAlt, "[ ,;]+"));
           // Splitting an empty or DBNull value gives a single "" entry. Removing it keeps the
           // result from starting with a comma, e.g. "" plus node 7 gives "7", not ",7".
           hsGruppen.Remove("");
@@ -445,12 +445,12 @@ namespace WelviTix.Artikelbaumeditor
           // match "12", "12,...", "...,12,..." and "...,12", so "112" or "120" never match. This
           // only holds while the stored lists have no spaces around the commas, which the drop and
           // Delete handlers ensure by trimming and joining with cTrennChar.
-          string lstrGruppe = String.Format(
+          string lstrFilter = String.Format(
                                "{0} LIKE '{1}' OR {0} LIKE '{1},%' OR {0} LIKE '%,{1},%' OR {0} LIKE '%,{1}'",
                                feldShopgruppe,
                                e.Node.Name.Replace(" ", "")
                              );
-          ((DgvFilterLine)dgvArtikel.Tag).Filter = lstrGruppe;
+          ((DgvFilterLine)dgvArtikel.Tag).Filter = lstrFilter;
         }
                 
         if (dgvArtikel.CurrentRow != null)
@@ -465,7 +465,7 @@ namespace WelviTix.Artikelbaumeditor
     {
       if ((e.KeyCode == Keys.Delete) && (tnActual != null))
       {
-        DataGridViewSelectedRowCollection rows = dgvArtikel.SelectedRows; ;
+        DataGridViewSelectedRowCollection rows = dgvArtikel.SelectedRows;
         foreach (DataGridViewRow row in rows)
         {
           DataRow drActualDataRow = ((DataRowView)row.DataBoundItem).Row;
