@@ -107,7 +107,7 @@ namespace WelviTix
 			if(strFeld == "") return;
 			if(!arrJoin.ContainsKey(strTabelle))
 				arrJoin.Add(strTabelle, new ArrayList());
-			ArrayList arr = (ArrayList)arrJoin[strTabelle];
+			ArrayList arr = arrJoin[strTabelle];
 			arr.Add(strFeld);
 		}
 
@@ -211,7 +211,7 @@ namespace WelviTix
 			while (enumerator.MoveNext())
 			{
 				KeyValuePair<string, ArrayList> pair = (KeyValuePair<string, ArrayList>) enumerator.Current;
-				key = (string) pair.Key;
+				key = pair.Key;
 				// Tables with join conditions are left out of the from list, because GetJoin adds
 				// them as "left join".
 				if (arrFrom.Contains(key))
@@ -231,7 +231,7 @@ namespace WelviTix
 			while (enumerator.MoveNext())
 			{
 				KeyValuePair<string, ArrayList> pair = (KeyValuePair<string, ArrayList>) enumerator.Current;
-				key = (string)pair.Key;
+				key = pair.Key;
 				// All conditions for one table are combined with "and" inside its on clause.
 				arr.Add(string.Format("left join {0} on ({1})", key, Funktionen.Implode(" and ", arrJoin[key])));
 			}

@@ -9,7 +9,7 @@ namespace WelviTix.Daten
     public class Beleg : Daten
     {
         #region Private Variable
-        private DateTime strDatum;
+        private DateTime dtDatum;
         private string strId;
         private string strUnserZeichen;
         private string strIhrZeichen;
@@ -47,8 +47,8 @@ namespace WelviTix.Daten
         #region Eigenschaften
         public DateTime Datum
         {
-            set { this.strDatum = value; }
-            get { return this.strDatum; }
+            set { this.dtDatum = value; }
+            get { return this.dtDatum; }
         }
 
         public string Id

@@ -40,14 +40,14 @@ namespace WelviTix.Konverter
                         string prgrp = Option.GetOption("SelectlinePreisgruppe");
                         varBeleg.Preisgruppe = prgrp == "L" ? prgrp : "G" + prgrp;
                         varBeleg.Preistyp = "B";
-                        string temp = "";
+                        string feldname = "";
 
                         varDaten = varBeleg.AddDaten("Frei");
-                        if ((temp = Option.GetOption("AmazonEmail")) != String.Empty) {
-                            varDaten.Inhalt.Add(temp, ordreport.BillingData.BuyerEmailAddress);
+                        if ((feldname = Option.GetOption("AmazonEmail")) != String.Empty) {
+                            varDaten.Inhalt.Add(feldname, ordreport.BillingData.BuyerEmailAddress);
                         }
-                        if ((temp = Option.GetOption("AmazonPhoneNumber")) != String.Empty) {
-                            varDaten.Inhalt.Add(temp, ordreport.BillingData.BuyerPhoneNumber);
+                        if ((feldname = Option.GetOption("AmazonPhoneNumber")) != String.Empty) {
+                            varDaten.Inhalt.Add(feldname, ordreport.BillingData.BuyerPhoneNumber);
                         }
 
                         AMWS.Envelope.AddressType address1 = ordreport.BillingData.Address;

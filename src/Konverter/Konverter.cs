@@ -59,15 +59,15 @@ namespace WelviTix.Konverter
             try {
                 fsIn = new FileStream(filename, FileMode.Open);
                 FileStream fsOut;
-                byte[] byLen;
+                byte[] byDaten;
 
-                byLen = Funktionen.ReadFullStream(fsIn, 0);
+                byDaten = Funktionen.ReadFullStream(fsIn, 0);
                 fsIn.Close();
                 fsIn = null;
 
                 fsOut = new FileStream(filename + ".gz", System.IO.FileMode.Create);
                 System.IO.Compression.GZipStream gzip = new System.IO.Compression.GZipStream(fsOut, System.IO.Compression.CompressionMode.Compress, true);
-                gzip.Write(byLen, 0, byLen.Length);
+                gzip.Write(byDaten, 0, byDaten.Length);
                 gzip.Close();
                 fsOut.Close();
 
@@ -109,7 +109,7 @@ namespace WelviTix.Konverter
                 fsIn = new FileStream(filename, System.IO.FileMode.Open);
                 FileStream fsOut;
                 System.IO.Compression.GZipStream gzip = new System.IO.Compression.GZipStream(fsIn, System.IO.Compression.CompressionMode.Decompress);
-                byte[] byLen = Funktionen.ReadFullStream(gzip, 0);
+                byte[] byDaten = Funktionen.ReadFullStream(gzip, 0);
 
                 gzip.Close();
                 fsIn.Close();
@@ -117,7 +117,7 @@ namespace WelviTix.Konverter
                 this.Datei = Path.GetFileNameWithoutExtension(filename);
 
                 fsOut = new FileStream(this.Pfad, System.IO.FileMode.Create);
-                fsOut.Write(byLen, 0, byLen.Length);
+                fsOut.Write(byDaten, 0, byDaten.Length);
                 fsOut.Close();
 
                 if (!System.Convert.ToBoolean(Kommandozeile.getArg("debug", false))) {
@@ -150,9 +150,9 @@ namespace WelviTix.Konverter
             FileStream fsOut = null;
             try {
                 fsIn = new FileStream(filename, System.IO.FileMode.Open);
-                byte[] byLen;
+                byte[] byDaten;
 
-                byLen = Funktionen.ReadFullStream(fsIn, 0);
+                byDaten = Funktionen.ReadFullStream(fsIn, 0);
                 fsIn.Close();
                 fsIn = null;
 
@@ -164,7 +164,7 @@ namespace WelviTix.Konverter
                 DES.Padding = System.Security.Cryptography.PaddingMode.PKCS7;
 
                 System.Security.Cryptography.CryptoStream cryptStream = new System.Security.Cryptography.CryptoStream(fsOut, DES.CreateEncryptor(), System.Security.Cryptography.CryptoStreamMode.Write);
-                cryptStream.Write(byLen, 0, byLen.Length);
+                cryptStream.Write(byDaten, 0, byDaten.Length);
                 cryptStream.Close();
 
                 fsOut.Close();
@@ -202,14 +202,14 @@ namespace WelviTix.Konverter
                 fsIn = new FileStream(filename, System.IO.FileMode.Open);
 
                 System.Security.Cryptography.CryptoStream cryptStream = new System.Security.Cryptography.CryptoStream(fsIn, DES.CreateDecryptor(), System.Security.Cryptography.CryptoStreamMode.Read);
-                byte[] byLen = Funktionen.ReadFullStream(cryptStream, 0);
+                byte[] byDaten = Funktionen.ReadFullStream(cryptStream, 0);
 
                 cryptStream.Close();
                 fsIn.Close();
 
                 this.Datei = Path.GetFileNameWithoutExtension(filename);
                 FileStream fsOut = new FileStream(this.Pfad, System.IO.FileMode.Create);
-                fsOut.Write(byLen, 0, byLen.Length);
+                fsOut.Write(byDaten, 0, byDaten.Length);
                 fsOut.Close();
 
                 if (!System.Convert.ToBoolean(Kommandozeile.getArg("debug", false))) {
@@ -238,9 +238,7 @@ namespace WelviTix.Konverter
 
         #region Statische Methoden
         public static string maskFileName(string name) {
-            string filename = System.Text.RegularExpressions.Regex.Replace(name.Trim(), strZeichenSuche, strZeichenErsetze);
-
-            return filename;
+            return System.Text.RegularExpressions.Regex.Replace(name.Trim(), strZeichenSuche, strZeichenErsetze);
         }
         #endregion
 

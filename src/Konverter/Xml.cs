@@ -211,7 +211,7 @@ namespace WelviTix.Konverter
 		/// </summary>
 		private void WriteXmlNode(XmlWriter writer, Daten.Daten varDaten)
 		{
-			if (Convert.ToString(varDaten.Name) == "")
+			if (varDaten.Name == "")
 				return;
 			writer.WriteStartElement(varDaten.Name);
 			foreach (string strAttributName in varDaten.Attribute.Keys)
