@@ -73,7 +73,7 @@ namespace WelviTix.Konverter
 
                 this.Datei += ".gz";
 
-                if (!System.Convert.ToBoolean(Kommandozeile.getArg("debug", false))) {
+                if (!Convert.ToBoolean(Kommandozeile.getArg("debug", false))) {
                     System.IO.File.Delete(filename);
                 }
 
@@ -120,7 +120,7 @@ namespace WelviTix.Konverter
                 fsOut.Write(byDaten, 0, byDaten.Length);
                 fsOut.Close();
 
-                if (!System.Convert.ToBoolean(Kommandozeile.getArg("debug", false))) {
+                if (!Convert.ToBoolean(Kommandozeile.getArg("debug", false))) {
                     System.IO.File.Delete(filename);
                 }
             } catch (InvalidDataException) {
@@ -171,7 +171,7 @@ namespace WelviTix.Konverter
 
                 this.Datei += ".encrypt";
 
-                if (!System.Convert.ToBoolean(Kommandozeile.getArg("debug", false))) {
+                if (!Convert.ToBoolean(Kommandozeile.getArg("debug", false))) {
                     System.IO.File.Delete(filename);
                 }
             } catch (System.Security.Cryptography.CryptographicException ex) {
@@ -212,7 +212,7 @@ namespace WelviTix.Konverter
                 fsOut.Write(byDaten, 0, byDaten.Length);
                 fsOut.Close();
 
-                if (!System.Convert.ToBoolean(Kommandozeile.getArg("debug", false))) {
+                if (!Convert.ToBoolean(Kommandozeile.getArg("debug", false))) {
                     System.IO.File.Delete(filename);
                 }
             } catch (System.Security.Cryptography.CryptographicException ex) {

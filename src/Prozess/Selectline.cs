@@ -83,7 +83,7 @@ namespace WelviTix.Prozess
         /// Factor passed to SL_fnKalkpreis. It is 10^decimal places from the client settings, with
         /// a default of 100 for 2 places.
         /// </summary>
-        private int rundungFaktep = 100;
+        private int rundungFaktor = 100;
 
         private List<Rabatt> RabattstaffelListe;
 
@@ -221,14 +221,14 @@ namespace WelviTix.Prozess
         #region public Funktionen
         public static string SelectlineInfo()
         {
-            string strKey1 = @"XFakt.App";
-            string strKey2 = "";
+            string strProgId = @"XFakt.App";
+            string strClsid = "";
             string strExe = "";
 
-            strKey2 = (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\Classes\" + strKey1 + @"\CLSID", "", null);
-            if (strKey2 != null)
+            strClsid = (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\Classes\" + strProgId + @"\CLSID", "", null);
+            if (strClsid != null)
             {
-                strExe = (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\Classes\CLSID\" + strKey2 + @"\LocalServer32", "", null);
+                strExe = (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\Classes\CLSID\" + strClsid + @"\LocalServer32", "", null);
             }
             return strExe;
         }
@@ -364,7 +364,7 @@ namespace WelviTix.Prozess
                     // of 10^Wert. Example: Wert 2 gives 100, Wert 3 gives 1000. Only the first row
                     // is read, because the loop breaks at once. If no row exists, the field keeps
                     // its default of 100.
-                    this.rundungFaktep = Convert.ToInt32(Math.Pow(10, Convert.ToDouble(tabellen.GetField("Wert"))));
+                    this.rundungFaktor = Convert.ToInt32(Math.Pow(10, Convert.ToDouble(tabellen.GetField("Wert"))));
                     break;
                 }
             }
@@ -382,8 +382,7 @@ namespace WelviTix.Prozess
         protected bool ErmittleTabelleDatentypen(string tabelle)
         {
             Sql sql = new Sql();
-            string sqlJSon = "";
-            sqlJSon = string.Format(@"
+            string strSql = string.Format(@"
                 SELECT c.NAME                   AS column_name,
                        c.column_id,
                        Schema_name(t.schema_id) AS type_schema,
@@ -400,22 +399,22 @@ namespace WelviTix.Prozess
                 ORDER  BY c.NAME; 
             ", tabelle);
 
-            OleQuery tabellenJSon = oXFakt.CreateQuery("");
-            tabellenJSon.SetSqlText(sqlJSon);
+            OleQuery sqlSpalten = oXFakt.CreateQuery("");
+            sqlSpalten.SetSqlText(strSql);
             try
             {
-                tabellenJSon.OpenSql();
-                tabellenJSon.First();
+                sqlSpalten.OpenSql();
+                sqlSpalten.First();
                 SortedList<string, object> columns = new SortedList<string, object>();
-                while (!Convert.ToBoolean(tabellenJSon.EoF()))
+                while (!Convert.ToBoolean(sqlSpalten.EoF()))
                 {
-                    string column = tabellenJSon.GetField("column_name").ToString();
-                    string type = tabellenJSon.GetField("type_name").ToString();
+                    string column = sqlSpalten.GetField("column_name").ToString();
+                    string type = sqlSpalten.GetField("type_name").ToString();
                     columns.Add(column.ToLower(), type.ToLower());
-                    tabellenJSon.Next();
+                    sqlSpalten.Next();
                 }
 
-                if (Convert.ToInt32(tabellenJSon.RecordCount()) > 0)
+                if (Convert.ToInt32(sqlSpalten.RecordCount()) > 0)
                 {
                     // SortedList.Add throws if the table is already cached. Callers check
                     // ContainsKey before calling.
@@ -424,7 +423,7 @@ namespace WelviTix.Prozess
             }
             finally
             {
-                tabellenJSon.CloseSql();
+                sqlSpalten.CloseSql();
             }
 
             if (TabelleDatentypen.ContainsKey(tabelle.ToLower()))
@@ -550,7 +549,7 @@ namespace WelviTix.Prozess
             OleQuery tabellen;
             SortedList<string, object> arr = new SortedList<string, object>();
             SortedList<string, string> arrFelder = new SortedList<string, string>();
-            string field, nummer;
+            string field, belegtyp;
             string[] arrFelderBasis = new string[] { "Belegtyp", "Nummer", "Bezeichnung", "VorlagenBezeichnung", "AdressBlobKey", "Umsatz", "Lagerflag", "BelegAuswer", "EA" };
             for (int i = 0; i < arrFelderBasis.Length; i++)
             {
@@ -569,13 +568,13 @@ namespace WelviTix.Prozess
             tabellen.First();
             while (!Convert.ToBoolean(tabellen.EoF()))
             {
-                nummer = SelectlineGetField(ref tabellen, "BELARTEN", "Belegtyp").ToString();
+                belegtyp = SelectlineGetField(ref tabellen, "BELARTEN", "Belegtyp").ToString();
                 arr = new SortedList<string, object>();
                 foreach (KeyValuePair<string, string> item in arrFelder)
                 {
                     arr[item.Value] = SelectlineGetField(ref tabellen, "BELARTEN", item.Key);
                 }
-                arrBelegarten[nummer] = arr;
+                arrBelegarten[belegtyp] = arr;
                 tabellen.Next();
             }
             tabellen.CloseSql();
@@ -697,14 +696,14 @@ namespace WelviTix.Prozess
             addFieldIfExist(ref Daten, ref arrDaten, "Fax");
             addFieldIfExist(ref Daten, ref arrDaten, "EMail");
 
-            string[] Keys1 = new string[Daten.Count];
-            Daten.Keys.CopyTo(Keys1, 0);
-            string[] Vals1 = new string[Daten.Count];
-            Daten.Values.CopyTo(Vals1, 0);
+            string[] arrFelder = new string[Daten.Count];
+            Daten.Keys.CopyTo(arrFelder, 0);
+            string[] arrWerte = new string[Daten.Count];
+            Daten.Values.CopyTo(arrWerte, 0);
 
             string KundenUID = null;
 
-            this.oXFakt.DatensatzAnlegen("KU", ref KundenUID, Keys1, Vals1);
+            this.oXFakt.DatensatzAnlegen("KU", ref KundenUID, arrFelder, arrWerte);
 
             return KundenUID;
         }
@@ -780,7 +779,7 @@ namespace WelviTix.Prozess
             OleQuery oQuery = oXFakt.CreateQuery("");
             oQuery.SetSqlText(strSql);
 
-            int intAnzahl = 0; ;
+            int intAnzahl = 0;
             try
             {
                 oQuery.OpenSql();
@@ -809,7 +808,7 @@ namespace WelviTix.Prozess
             OlePos oPos = null;
             OleTable oTabelle;
             SortedList arrDaten = null;
-            SortedList<string, string> arrAdressNummern;
+            SortedList<string, string> arrKeyFelder;
 
             // Fehler is reset here. BelegnummerFrei reads it, so an error from an earlier document
             // would otherwise block every number candidate.
@@ -841,10 +840,10 @@ namespace WelviTix.Prozess
             else
             {
                 string belegnummer = "";
-                string charsCommon = " abcdefghijklmnopqrstuvwxyz";
-                foreach (char charCommon in charsCommon)
+                string suffixe = " abcdefghijklmnopqrstuvwxyz";
+                foreach (char suffix in suffixe)
                 {
-                    string tempBelegnummer = Beleg.Id + charCommon.ToString().Trim();
+                    string tempBelegnummer = Beleg.Id + suffix.ToString().Trim();
                     if (BelegnummerFrei(Beleg.Typ, tempBelegnummer))
                     {
                         belegnummer = tempBelegnummer;
@@ -1032,12 +1031,12 @@ namespace WelviTix.Prozess
                 oBeleg.Save();
                 oBeleg = oXFakt.EditBeleg(Beleg.Typ, Beleg.Nummer);
 
-                arrAdressNummern = new SortedList<string, string>();
-                arrAdressNummern.Add("Belegtyp", Beleg.Typ);
-                arrAdressNummern.Add("Belegnummer", Beleg.Nummer);
+                arrKeyFelder = new SortedList<string, string>();
+                arrKeyFelder.Add("Belegtyp", Beleg.Typ);
+                arrKeyFelder.Add("Belegnummer", Beleg.Nummer);
                 // arrDaten here is whatever the last header block left in it. This is the free
                 // data when Frei exists, otherwise null, which SetMemoFelder ignores.
-                SetMemoFelder("BELEG_EXTRA", arrAdressNummern, arrDaten);
+                SetMemoFelder("BELEG_EXTRA", arrKeyFelder, arrDaten);
                 #region Positionen
                 foreach (Daten.Position position in Beleg.Positionen)
                 {
@@ -1258,11 +1257,11 @@ namespace WelviTix.Prozess
                 artikel.AddAttribut("Nummer", sqlArtikel.GetField("ART_Artikelnummer"));
 
                 artikel.AddAttribut("Gruppe", SelectlineGetField(ref sqlArtikel, "SY", "SelectlineShopgruppe"));
-                bool loschUmkehren = Convert.ToBoolean(Option.GetOption("SelectlineLoeschkennzeichenArtikelUmkehren", "false"));
+                bool loeschUmkehren = Convert.ToBoolean(Option.GetOption("SelectlineLoeschkennzeichenArtikelUmkehren", "false"));
                 // With the inverted option, a set delete flag in the ERP is sent as 0 and an unset
                 // flag as 1.
-                if (loschUmkehren)
-                    artikel.AddAttribut("Loeschen", System.Convert.ToInt32(!Convert.ToBoolean(SelectlineGetField(ref sqlArtikel, "ART", Option.GetOption("SelectlineLoeschkennzeichenArtikel")))));
+                if (loeschUmkehren)
+                    artikel.AddAttribut("Loeschen", Convert.ToInt32(!Convert.ToBoolean(SelectlineGetField(ref sqlArtikel, "ART", Option.GetOption("SelectlineLoeschkennzeichenArtikel")))));
                 else 
                 artikel.AddAttribut("Loeschen", Convert.ToInt32(SelectlineGetField(ref sqlArtikel, "ART", Option.GetOption("SelectlineLoeschkennzeichenArtikel"))));
                 artikel.AddAttribut("Rabattfaehig", Convert.ToInt32(sqlArtikel.GetField("ART_Rabattfaehig")));
@@ -1332,7 +1331,7 @@ namespace WelviTix.Prozess
 
              WelviTix.Daten.Daten variante = null;
 
-            System.Collections.ArrayList Varianten = new System.Collections.ArrayList();
+            ArrayList Varianten = new ArrayList();
 
             string strArtikelnummer = varArtikel.GetAttribut("Nummer");
             string strVariantenartikel = varArtikel.GetWert("Variantenartikel");
@@ -1360,7 +1359,7 @@ namespace WelviTix.Prozess
                 return;
             }
 
-            bool loschUmkehren = Convert.ToBoolean(Option.GetOption("SelectlineLoeschkennzeichenArtikelUmkehren", "false"));
+            bool loeschUmkehren = Convert.ToBoolean(Option.GetOption("SelectlineLoeschkennzeichenArtikelUmkehren", "false"));
 
             sqlBasis.First();
 
@@ -1372,7 +1371,7 @@ namespace WelviTix.Prozess
                 string sku = Convert.ToString(sqlBasis.GetField("ART_Artikelnummer"));
                 Varianten.Add(sku);
 
-                bool Loeschkennzeichen = loschUmkehren ^ Convert.ToBoolean(SelectlineGetField(ref sqlBasis, "ART", Option.GetOption("SelectlineLoeschkennzeichenArtikel")));
+                bool Loeschkennzeichen = loeschUmkehren ^ Convert.ToBoolean(SelectlineGetField(ref sqlBasis, "ART", Option.GetOption("SelectlineLoeschkennzeichenArtikel")));
                 // The first variant in number order that is not flagged for deletion becomes the
                 // reference variant of the group.
                 if (!altArtikelNummerGesetzt && !Loeschkennzeichen)
@@ -1499,10 +1498,10 @@ namespace WelviTix.Prozess
 
             OleQuery sqlZubehoer = null;
 
-            System.Collections.ArrayList zubehoer0 = new System.Collections.ArrayList();
-            System.Collections.ArrayList zubehoer1 = new System.Collections.ArrayList();
+            ArrayList arrGruppen = new ArrayList();
+            ArrayList arrZubehoer = new ArrayList();
 
-            string zubehoer;
+            string strGruppe;
             string strArtikelnummer = varArtikel.GetAttribut("Nummer");
 
             sql.AddSelect("ZUBEHOER", new string[] { "ArtArtikelnummer", "Pos" });
@@ -1528,18 +1527,18 @@ namespace WelviTix.Prozess
                 sqlZubehoer.First();
                 while (!Convert.ToBoolean(sqlZubehoer.EoF()))
                 {
-                    zubehoer1.Add(SelectlineGetField(ref sqlZubehoer, "ZUBEHOER", "ArtArtikelnummer"));
+                    arrZubehoer.Add(SelectlineGetField(ref sqlZubehoer, "ZUBEHOER", "ArtArtikelnummer"));
                     sqlZubehoer.Next();
                 }
                 sqlZubehoer.CloseSql();
                 // The accessory numbers from ZUBEHOER are appended to the comma-separated Gruppe
                 // attribute with spaces removed. Example: Gruppe "10, 20" and accessory "A5" give
                 // "10,20,A5". Any error leaves Gruppe unchanged.
-                zubehoer = varArtikel.GetAttribut("Gruppe");
-                zubehoer = zubehoer.Replace(" ", "");
-                zubehoer0.AddRange(zubehoer.Split(',')); 
-                zubehoer0.AddRange(zubehoer1); // union ZUBEHOER + Shopgruppe
-                varArtikel.AddAttribut("Gruppe", Funktionen.Implode(",", zubehoer0));
+                strGruppe = varArtikel.GetAttribut("Gruppe");
+                strGruppe = strGruppe.Replace(" ", "");
+                arrGruppen.AddRange(strGruppe.Split(',')); 
+                arrGruppen.AddRange(arrZubehoer); // union ZUBEHOER + Shopgruppe
+                varArtikel.AddAttribut("Gruppe", Funktionen.Implode(",", arrGruppen));
 
             }
             catch (Exception ex)
@@ -1666,7 +1665,7 @@ namespace WelviTix.Prozess
             sql.AddWhere(string.Format("ART.Artikelnummer='{0}'", SqlString(strArtikelnummer)));
             sql.AddWhere("(ARPREIS.Menge=0 or ARPREIS.Menge is null)");
             sql.AddOrder("ARPREIS.VonDatum desc");
-            sql.AddFunktion("ART", string.Format("dbo.SL_fnKalkpreis(ART.Artikelnummer, getdate(), '{0}', {1}) as ART_Kalkpreis", SqlString(this.strMandantWaehrung), this.rundungFaktep));
+            sql.AddFunktion("ART", string.Format("dbo.SL_fnKalkpreis(ART.Artikelnummer, getdate(), '{0}', {1}) as ART_Kalkpreis", SqlString(this.strMandantWaehrung), this.rundungFaktor));
             if (WherePreis != "")
                 sql.AddWhere(WherePreis);
 
@@ -1765,7 +1764,7 @@ namespace WelviTix.Prozess
             sqlGruppen.CloseSql();
 
             // For the price nodes below, LP and KP are taken from the ERP's Listenpreis and from
-            // SL_fnKalkpreis, which is evaluated with the client currency and rundungFaktep.
+            // SL_fnKalkpreis, which is evaluated with the client currency and rundungFaktor.
             arrWerte["LP"] = oXFakt.Listenpreis(strArtikelnummer);
             arrWerte["KP"] = Convert.ToDouble(sqlPreise.GetField("ART_Kalkpreis"));
 
@@ -2102,7 +2101,7 @@ namespace WelviTix.Prozess
             if (Convert.ToInt32(varArtikel.GetAttribut("Rabattfaehig")) == 0) return;
 
             string mkeyArtikel = varArtikel.GetWert("Mengenstaffel");
-            string mKeyPreis = Convert.ToString(varPreis.GetWert("Mengenstaffel"));
+            string mKeyPreis = varPreis.GetWert("Mengenstaffel");
             // The quantity discount scale of the price row wins. The article's scale is used when
             // the price row has none.
             if(string.IsNullOrEmpty(mKeyPreis))
@@ -2224,8 +2223,8 @@ namespace WelviTix.Prozess
             // discount, 2 is KP plus a markup, -1 is the given value, made net if it is gross.
             // Examples: type 0 with KP 80 and KWert 20 gives 80 / 80 * 100 = 100. Type 1 with LP
             // 100 and KWert 10 gives 90. Type 2 with KP 80 and KWert 25 gives 100.
-            decimal dec100 = new decimal(100);
-            decimal decPreis = new decimal(0.0);
+            decimal dec100 = 100m;
+            decimal decPreis = 0m;
             decimal decKP = Convert.ToDecimal(dblKP);
             decimal decLP = Convert.ToDecimal(dblLP);
             decimal decKWert = Convert.ToDecimal(dblKWert);
@@ -2252,9 +2251,9 @@ namespace WelviTix.Prozess
 
                // The number of decimal places is log10 of the rounding factor. Example: 100 gives
                // 2 places.
-               int rifa = Convert.ToInt32(Math.Log10((double)intRundung));
+               int intNachkommastellen = Convert.ToInt32(Math.Log10(intRundung));
 
-               decPreis = Math.Round(decPreis, rifa, MidpointRounding.AwayFromZero);
+               decPreis = Math.Round(decPreis, intNachkommastellen, MidpointRounding.AwayFromZero);
 
                if (boolBrutto) decPreis = decPreis / (1 + (decSteuer / dec100));
             }
@@ -2637,9 +2636,9 @@ namespace WelviTix.Prozess
             log.DebugFormat("Kunde: {0}, Name: {1}", sqlKunden.GetField("KUNDEN_Nummer"), sqlKunden.GetField("KUNDEN_Name"));
 
             varKunde.AddAttribut("Nummer", sqlKunden.GetField("KUNDEN_Nummer"));
-            bool loschUmkehren = Convert.ToBoolean(Option.GetOption("SelectlineLoeschkennzeichenKundeUmkehren", "false"));
-            if (loschUmkehren)
-                varKunde.AddAttribut("Loeschen", System.Convert.ToInt32(!Convert.ToBoolean(SelectlineGetField(ref sqlKunden, "KUNDEN", Option.GetOption("SelectlineLoeschkennzeichenKunde")))));
+            bool loeschUmkehren = Convert.ToBoolean(Option.GetOption("SelectlineLoeschkennzeichenKundeUmkehren", "false"));
+            if (loeschUmkehren)
+                varKunde.AddAttribut("Loeschen", Convert.ToInt32(!Convert.ToBoolean(SelectlineGetField(ref sqlKunden, "KUNDEN", Option.GetOption("SelectlineLoeschkennzeichenKunde")))));
             else 
                 varKunde.AddAttribut("Loeschen", Convert.ToInt32(SelectlineGetField(ref sqlKunden, "KUNDEN", Option.GetOption("SelectlineLoeschkennzeichenKunde"))));
             varKunde.AddDaten(new WelviTix.Daten.Daten("StandardLieferadresse", SelectlineGetField(ref sqlKunden, "KUNDEN", "StandardLieferadresse")));
@@ -2979,8 +2978,8 @@ namespace WelviTix.Prozess
         {
             Sql sql = new Sql();
             string strSql = "";
-            OleQuery sqlBelegpos;
-            SortedList arrBelegpos = new SortedList();
+            OleQuery sqlPaket;
+            SortedList arrPakete = new SortedList();
             SortedList<string, string> arrFelder = new SortedList<string, string>();
             string field;
 
@@ -3000,35 +2999,35 @@ namespace WelviTix.Prozess
             try
             {
                 strSql = sql.GetSql();
-                sqlBelegpos = oXFakt.CreateQuery("");
-                sqlBelegpos.SetSqlText(strSql);
-                sqlBelegpos.OpenSql();
+                sqlPaket = oXFakt.CreateQuery("");
+                sqlPaket.SetSqlText(strSql);
+                sqlPaket.OpenSql();
 
                 strZaehler = "";
-                SortedList arrHashtableZaehler = new SortedList();
+                SortedList arrHashtablePaket = new SortedList();
 
-                sqlBelegpos.First();
-                while (!Convert.ToBoolean(sqlBelegpos.EoF()))
+                sqlPaket.First();
+                while (!Convert.ToBoolean(sqlPaket.EoF()))
                 {
                    
-                        strZaehler = Convert.ToString(sqlBelegpos.GetField("PAKET_Zaehler"));
-                        arrHashtableZaehler.Clear();
+                        strZaehler = Convert.ToString(sqlPaket.GetField("PAKET_Zaehler"));
+                        arrHashtablePaket.Clear();
                         foreach (KeyValuePair<string, string> item in arrFelder)
                         {
-                            arrHashtableZaehler[item.Value] = Convert.ToString(SelectlineGetField(ref sqlBelegpos, "PAKET", item.Key));
+                            arrHashtablePaket[item.Value] = Convert.ToString(SelectlineGetField(ref sqlPaket, "PAKET", item.Key));
                         }
 
-                        arrBelegpos[strZaehler] = arrHashtableZaehler.Clone();
-                        sqlBelegpos.Next();
+                        arrPakete[strZaehler] = arrHashtablePaket.Clone();
+                        sqlPaket.Next();
                 }
-                sqlBelegpos.CloseSql();
+                sqlPaket.CloseSql();
             }
             catch
             {
                 log.WarnFormat("SQL Abfrage fehlerhaft: {0}", strSql);
                 Fehler = true;
             }
-            return arrBelegpos;
+            return arrPakete;
         }
 
         /// <summary>
@@ -3041,9 +3040,9 @@ namespace WelviTix.Prozess
         {
             Sql sql = new Sql();
             string strSql = "";
-            OleQuery sqlBelegpos;
+            OleQuery sqlLieferadresse;
 
-            SortedList arrBelegpos = new SortedList();
+            SortedList arrLieferadresse = new SortedList();
             SortedList<string, string> arrFelder = new SortedList<string, string>();
             string field;
 
@@ -3061,29 +3060,29 @@ namespace WelviTix.Prozess
             try
             {
                 strSql = sql.GetSql();
-                sqlBelegpos = oXFakt.CreateQuery("");
-                sqlBelegpos.SetSqlText(strSql);
-                sqlBelegpos.OpenSql();
+                sqlLieferadresse = oXFakt.CreateQuery("");
+                sqlLieferadresse.SetSqlText(strSql);
+                sqlLieferadresse.OpenSql();
 
 
-                sqlBelegpos.First();
-                while (!Convert.ToBoolean(sqlBelegpos.EoF()))
+                sqlLieferadresse.First();
+                while (!Convert.ToBoolean(sqlLieferadresse.EoF()))
                 {
                     foreach (KeyValuePair<string, string> item in arrFelder)
                     {
-                        arrBelegpos[item.Value] = Convert.ToString(SelectlineGetField(ref sqlBelegpos, "ADRESS", item.Key));
+                        arrLieferadresse[item.Value] = Convert.ToString(SelectlineGetField(ref sqlLieferadresse, "ADRESS", item.Key));
                     }
                     // Only the first matching address row is used.
                     break;
                 }
-                sqlBelegpos.CloseSql();
+                sqlLieferadresse.CloseSql();
             }
             catch
             {
                 log.WarnFormat("SQL Abfrage fehlerhaft: {0}", strSql);
                 Fehler = true;
             }
-            return arrBelegpos;
+            return arrLieferadresse;
         }
 
         /// <summary>
@@ -3104,7 +3103,7 @@ namespace WelviTix.Prozess
         {
             Sql sql = new Sql();
             string strSql = "";
-            OleQuery sqlBelegpos;
+            OleQuery sqlKontaktadresse;
             SortedList<string, string> arrFelder = new SortedList<string, string>();
             SortedList<string, string> arrParameterFrei = Funktionen.ParametersatzVerarbeiten(Option.GetOption("KontaktadresseFrei"));
             string field;
@@ -3132,33 +3131,33 @@ namespace WelviTix.Prozess
             try
             {
                 strSql = sql.GetSql();
-                sqlBelegpos = oXFakt.CreateQuery("");
-                sqlBelegpos.SetSqlText(strSql);
-                sqlBelegpos.OpenSql();
+                sqlKontaktadresse = oXFakt.CreateQuery("");
+                sqlKontaktadresse.SetSqlText(strSql);
+                sqlKontaktadresse.OpenSql();
                 if (Test)
                     log.InfoFormat("SQL Abfrage erfolgreich: {0}", strSql);
                 else
                 {
                     string strId = "";
                     WelviTix.Daten.Daten varKontaktadresse = null;
-                    SortedList arrKonktaktdaten = new SortedList();
+                    SortedList arrKontaktdaten = new SortedList();
 
-                    sqlBelegpos.First();
-                    while (!Convert.ToBoolean(sqlBelegpos.EoF()))
+                    sqlKontaktadresse.First();
+                    while (!Convert.ToBoolean(sqlKontaktadresse.EoF()))
                     {
-                        arrKonktaktdaten.Clear();
+                        arrKontaktdaten.Clear();
 
                         strId = varKunde.GetWert("StandardAnsprechpartner");
-                        arrKonktaktdaten["Benutzer"] = SelectlineGetField(ref sqlBelegpos, "CRM_ADRESSEN", Option.GetOption("SelectlineKundeBenutzernameKontakt"));
-                        arrKonktaktdaten["Passwort"] = SelectlineGetField(ref sqlBelegpos, "CRM_ADRESSEN", Option.GetOption("SelectlineKundePasswortKontakt"));
+                        arrKontaktdaten["Benutzer"] = SelectlineGetField(ref sqlKontaktadresse, "CRM_ADRESSEN", Option.GetOption("SelectlineKundeBenutzernameKontakt"));
+                        arrKontaktdaten["Passwort"] = SelectlineGetField(ref sqlKontaktadresse, "CRM_ADRESSEN", Option.GetOption("SelectlineKundePasswortKontakt"));
 
                         foreach (KeyValuePair<string, string> item in arrFelder)
                         {
-                            arrKonktaktdaten[item.Value] = Convert.ToString(SelectlineGetField(ref sqlBelegpos, "CRM_ADRESSEN", item.Key));
+                            arrKontaktdaten[item.Value] = Convert.ToString(SelectlineGetField(ref sqlKontaktadresse, "CRM_ADRESSEN", item.Key));
                         }
                         foreach (KeyValuePair<string, string> item in arrParameterFrei)
                         {
-                            arrKonktaktdaten[item.Value] = Convert.ToString(SelectlineGetField(ref sqlBelegpos, "CRM_ADRESSEN", item.Key));
+                            arrKontaktdaten[item.Value] = Convert.ToString(SelectlineGetField(ref sqlKontaktadresse, "CRM_ADRESSEN", item.Key));
                         }
 
                         varKontaktadresse = varKunde.AddDaten(new WelviTix.Daten.Daten("Daten"));
@@ -3166,20 +3165,20 @@ namespace WelviTix.Prozess
                         varKontaktadresse.AddAttribut("Key1", "kontakt");
                         // The contact whose Id equals the customer's StandardAnsprechpartner is
                         // marked with Key2 "standard".
-                        if (strId == Convert.ToString(sqlBelegpos.GetField("CRM_ADRESSEN_Id")))
+                        if (strId == Convert.ToString(sqlKontaktadresse.GetField("CRM_ADRESSEN_Id")))
                             varKontaktadresse.AddAttribut("Key2", "standard");
 
                         varKontaktadresse.AddAttribut("Format", "json");
                         using (Jayrock.Json.JsonWriter jsonWriter = new Jayrock.Json.JsonTextWriter())
                         {
-                            Jayrock.Json.JsonObject json = new Jayrock.Json.JsonObject(arrKonktaktdaten);
+                            Jayrock.Json.JsonObject json = new Jayrock.Json.JsonObject(arrKontaktdaten);
                             json.Export(jsonWriter);
                             varKontaktadresse.AddDaten(new WelviTix.Daten.Daten("Wert", jsonWriter.ToString()));
                         }
-                        sqlBelegpos.Next();
+                        sqlKontaktadresse.Next();
                     }
                 }
-                sqlBelegpos.CloseSql();
+                sqlKontaktadresse.CloseSql();
             }
             catch
             {
@@ -3205,7 +3204,7 @@ namespace WelviTix.Prozess
         {
             Sql sql = new Sql();
             string strSql = "";
-            OleQuery sqlBelegpos;
+            OleQuery sqlLieferadresse;
             SortedList<string, string> arrFelder = new SortedList<string, string>();
             SortedList<string, string> arrParameterFrei = Funktionen.ParametersatzVerarbeiten(Option.GetOption("LieferadresseFrei"));
             string field;
@@ -3233,33 +3232,33 @@ namespace WelviTix.Prozess
             try
             {
                 strSql = sql.GetSql();
-                sqlBelegpos = oXFakt.CreateQuery("");
-                sqlBelegpos.SetSqlText(strSql);
-                sqlBelegpos.OpenSql();
+                sqlLieferadresse = oXFakt.CreateQuery("");
+                sqlLieferadresse.SetSqlText(strSql);
+                sqlLieferadresse.OpenSql();
                 if (Test)
                     log.InfoFormat("SQL Abfrage erfolgreich: {0}", strSql);
                 else
                 {
-                    string strAdresstyp = "";
+                    string strStandardLieferadresse = "";
                     WelviTix.Daten.Daten varLieferadresse = null;
 
                     SortedList arrLieferdaten = new SortedList();
-                    sqlBelegpos.First();
-                    while (!Convert.ToBoolean(sqlBelegpos.EoF()))
+                    sqlLieferadresse.First();
+                    while (!Convert.ToBoolean(sqlLieferadresse.EoF()))
                     {
                         arrLieferdaten.Clear();
-                        strAdresstyp = varKunde.GetWert("StandardLieferadresse");
-                        arrLieferdaten["Benutzer"] = SelectlineGetField(ref sqlBelegpos, "ADRESS", Option.GetOption("SelectlineKundeBenutzernameKontakt"));
-                        arrLieferdaten["Passwort"] = SelectlineGetField(ref sqlBelegpos, "ADRESS", Option.GetOption("SelectlineKundePasswortKontakt"));
+                        strStandardLieferadresse = varKunde.GetWert("StandardLieferadresse");
+                        arrLieferdaten["Benutzer"] = SelectlineGetField(ref sqlLieferadresse, "ADRESS", Option.GetOption("SelectlineKundeBenutzernameKontakt"));
+                        arrLieferdaten["Passwort"] = SelectlineGetField(ref sqlLieferadresse, "ADRESS", Option.GetOption("SelectlineKundePasswortKontakt"));
 
                         foreach (KeyValuePair<string, string> item in arrFelder)
                         {
-                            arrLieferdaten[item.Value] = Convert.ToString(SelectlineGetField(ref sqlBelegpos, "ADRESS", item.Key));
+                            arrLieferdaten[item.Value] = Convert.ToString(SelectlineGetField(ref sqlLieferadresse, "ADRESS", item.Key));
                         }
 
                         foreach (KeyValuePair<string, string> item in arrParameterFrei)
                         {
-                            arrLieferdaten[item.Value] = Convert.ToString(SelectlineGetField(ref sqlBelegpos, "ADRESS", item.Key));
+                            arrLieferdaten[item.Value] = Convert.ToString(SelectlineGetField(ref sqlLieferadresse, "ADRESS", item.Key));
                         }
 
                         varLieferadresse = varKunde.AddDaten(new WelviTix.Daten.Daten("Daten"));
@@ -3267,7 +3266,7 @@ namespace WelviTix.Prozess
                         varLieferadresse.AddAttribut("Key1", "liefer");
                         // The address whose number equals the customer's StandardLieferadresse is
                         // marked with Key2 "standard".
-                        if (strAdresstyp == Convert.ToString(sqlBelegpos.GetField("ADRESS_Adresse")))
+                        if (strStandardLieferadresse == Convert.ToString(sqlLieferadresse.GetField("ADRESS_Adresse")))
                             varLieferadresse.AddAttribut("Key2", "standard");
 
                         varLieferadresse.AddAttribut("Format", "json");
@@ -3279,10 +3278,10 @@ namespace WelviTix.Prozess
                             varLieferadresse.AddDaten(new WelviTix.Daten.Daten("Wert", jsonWriter.ToString()));
                         }
                         
-                        sqlBelegpos.Next();
+                        sqlLieferadresse.Next();
                     }
                 }
-                sqlBelegpos.CloseSql();
+                sqlLieferadresse.CloseSql();
             }
             catch
             {
@@ -3296,17 +3295,17 @@ namespace WelviTix.Prozess
         /// Alte Ermittlung der Lieferadresse
         /// </summary>
         /// <param name="varDaten"></param>
-        private void GetFreieFelderSql(ref WelviTix.Daten.Daten varDaten)
+        private void GetLieferadresseAlt(ref WelviTix.Daten.Daten varDaten)
         {
             Sql sql = new Sql();
             string strSql = "";
             OleQuery sqlLieferadresse;
             WelviTix.Daten.Daten varLieferadresse = null;
 
-            string strAdresstyp = varDaten.GetWert("StandardLieferadresse");
+            string strStandardLieferadresse = varDaten.GetWert("StandardLieferadresse");
 
             sql.AddSelect("ADRESS", new string[] { "Anrede", "Vorname", "Name", "Zusatz", "Strasse", "Land", "PLZ", "Ort" });
-            sql.AddWhere(string.Format("ADRESS.Adresse='{0}'", SqlString(strAdresstyp)));
+            sql.AddWhere(string.Format("ADRESS.Adresse='{0}'", SqlString(strStandardLieferadresse)));
             strSql = sql.GetSql();
             sqlLieferadresse = oXFakt.CreateQuery("");
             sqlLieferadresse.SetSqlText(strSql);
@@ -3345,7 +3344,7 @@ namespace WelviTix.Prozess
             {
                 // Alias aus Tabellenname und Feldname, auf maximal 128 Zeichen gekürzt
                 key = strTabelle + "_" + strFeld;
-                return sql.GetField(key.Substring(0, Math.Min(key.Length, 128)));
+                return sql.GetField(key.Substring(0, Math.Min(key.Length, Sql.cintMaxAliasLaenge)));
             }
             return key;
         }
@@ -3369,23 +3368,23 @@ namespace WelviTix.Prozess
             SortedList arrNumerisch = new SortedList();
             SortedList arrAlphaKlein = new SortedList();
             SortedList arrAlphaGross = new SortedList();
-            char strNum= '0';
+            char zeichen= '0';
             for (int i = 0; i < 10; i++)
             {
-                arrNumerisch[i] = strNum;
-                strNum++;
+                arrNumerisch[i] = zeichen;
+                zeichen++;
             }
-            strNum = 'a';
+            zeichen = 'a';
             for (int i = 0; i < 26; i++)
             {
-                arrAlphaKlein[i] = strNum;
-                strNum++;
+                arrAlphaKlein[i] = zeichen;
+                zeichen++;
             }
-            strNum = 'A';
+            zeichen = 'A';
             for (int i = 0; i < 26; i++)
             {
-                arrAlphaGross[i] = strNum;
-                strNum++;
+                arrAlphaGross[i] = zeichen;
+                zeichen++;
             }
 
             oTabelle = oXFakt.CreateTable(strTabelle);
@@ -3433,15 +3432,15 @@ namespace WelviTix.Prozess
                             ab = i;
                             break;
                         }
-                        int nextIndex = arrAktuell.IndexOfValue(buchstabe);
-                        if (nextIndex == arrAktuell.Count - 1)
+                        int index = arrAktuell.IndexOfValue(buchstabe);
+                        if (index == arrAktuell.Count - 1)
                         {
                             overflow = true;
                             neuerKey.Add(arrAktuell[0]);
                         }
                         else
                         {
-                            neuerKey.Add(arrAktuell[nextIndex + 1]);
+                            neuerKey.Add(arrAktuell[index + 1]);
                             // ab marks where the untouched higher-order characters start. They are
                             // copied back unchanged after the incremented part.
                             ab = i+1;
@@ -3564,19 +3563,19 @@ namespace WelviTix.Prozess
                 Umlagerung in ein anderes Lager 
              */
             {
-                string tablename = "";
+                string artikelnummerKey = "";
                 // Before main version 12 stock movements come from LAGERP with the codes A, Z, P
                 // and R. From 12 on they come from LAGERPROTOKOLL.
                 if (Convert.ToInt32(this.optionen["System.Version.Hauptversion"]) < 12)
                 {
-                    tablename = "LAGERP_Artikelnummer";
+                    artikelnummerKey = "LAGERP_Artikelnummer";
                     sql.AddSelect("LAGERP", new string[] { "Artikelnummer", "BearbeitetAm" });
                     sql.AddWhere("upper(LAGERP.Code) in ('A','Z','P','R')");
                     sql.AddWhere(string.Format("{0}.BearbeitetAm >='{1}'", "LAGERP", DateToString(this.LetzteUebertragung)));
                 }
                 else
                 {
-                    tablename = "LAGERPROTOKOLL_Artikelnummer";
+                    artikelnummerKey = "LAGERPROTOKOLL_Artikelnummer";
                     sql.AddSelect("LAGERPROTOKOLL", new string[] { "Artikelnummer", "AngelegtAm" });
                     sql.AddWhere(string.Format("{0}.AngelegtAm >='{1}'", "LAGERPROTOKOLL", DateToString(this.LetzteUebertragung)));
                 }
@@ -3586,18 +3585,18 @@ namespace WelviTix.Prozess
                 sqlData.OpenSql();
                 while (!Convert.ToBoolean(sqlData.EoF()))
                 {
-                    artikelnummer = sqlData.GetField(tablename);
+                    artikelnummer = sqlData.GetField(artikelnummerKey);
                     if (!alArtikelnummern.Contains(artikelnummer)) alArtikelnummern.Add(artikelnummer);
                     sqlData.Next();
                 }
                 sqlData.CloseSql();
 
-                tablename = "";
+                artikelnummerKey = "";
                 // The journal tables changed in 13.0 and 13.3. Before 13.0 the notes come from
                 // NOTIZ, and the article number follows the two-character Blobkey prefix.
                 if (this.versionSL.CompareTo(new System.Version("13.3")) >= 0)
                 {
-                    tablename = "ART_Artikelnummer";
+                    artikelnummerKey = "ART_Artikelnummer";
                     sql.AddSelect("JOURNAL", "AngelegtAm");
                     sql.AddSelect("ART", "Artikelnummer");
                     sql.AddJoin("JOURNALLINK", "JOURNALLINK.JournalID=JOURNAL.ID");
@@ -3607,7 +3606,7 @@ namespace WelviTix.Prozess
                 }
                 else if (this.versionSL.CompareTo(new System.Version("13.0")) >= 0)
                 {
-                    tablename = "JOURNALLINK_Schluessel";
+                    artikelnummerKey = "JOURNALLINK_Schluessel";
                     sql.AddSelect("JOURNAL", "AngelegtAm");
                     sql.AddSelect("JOURNALLINK", "Schluessel");
                     sql.AddJoin("JOURNALLINK", "JOURNALLINK.JournalID=JOURNAL.ID");
@@ -3616,7 +3615,7 @@ namespace WelviTix.Prozess
                 }
                 else
                 {
-                    tablename = "NOTIZ_Artikelnummer";
+                    artikelnummerKey = "NOTIZ_Artikelnummer";
                     sql.AddSelect("NOTIZ", new string[] { "Blobkey", "BearbeitetAm" });
                     sql.AddFunktion("NOTIZ", "substring(Blobkey,3,len(blobkey)) as NOTIZ_Artikelnummer");
                     sql.AddWhere(string.Format("{0}.BearbeitetAm >='{1}'", "NOTIZ", DateToString(this.LetzteUebertragung)));
@@ -3629,7 +3628,7 @@ namespace WelviTix.Prozess
                     sqlData.OpenSql();
                     while (!Convert.ToBoolean(sqlData.EoF()))
                     {
-                        artikelnummer = sqlData.GetField(tablename);
+                        artikelnummer = sqlData.GetField(artikelnummerKey);
                         if (!alArtikelnummern.Contains(artikelnummer)) alArtikelnummern.Add(artikelnummer);
                         sqlData.Next();
                     }
@@ -3748,9 +3747,9 @@ namespace WelviTix.Prozess
         #endregion Artikel und Kunden-Übermittlungsfilter
 
         /* Platzhalterfunktionen */
-        private string PlatzhalterErsetzen(Match strTreffer)
+        private string PlatzhalterErsetzen(Match oTreffer)
         {
-            string strAktuell = strTreffer.ToString();
+            string strAktuell = oTreffer.ToString();
             // Strips the braces. Example: "{Name}" looks up "Name". The value is escaped for SQL,
             // and an unknown placeholder becomes "".
             strAktuell = strAktuell.Substring(1, strAktuell.Length - 2);
@@ -3916,21 +3915,20 @@ namespace WelviTix.Prozess
                 rabLv2.Prioritaet = 2;
 
                 
-                List<Rabatt> laListe = new List<Rabatt>();
-                List<Rabatt> la = new List<Rabatt>();
+                List<Rabatt> rabatteLv1 = new List<Rabatt>();
+                List<Rabatt> rabatteLv2 = new List<Rabatt>();
                 string mengenrabatt = Convert.ToString(SelectlineGetField(ref sqlRabattgruppe, "RABGRUP", "Mengenrabatt"));
                 double rabatt = Convert.ToDouble(SelectlineGetField(ref sqlRabattgruppe, "RABGRUP", "Rabatt"));
                 double rabatt2 = Convert.ToDouble(SelectlineGetField(ref sqlRabattgruppe, "RABGRUP", "Rabatt2"));
 
-                Rabatt rabattlevel = null;
-                rabattlevel = new Rabatt();
+                Rabatt rabattlevel = new Rabatt();
                 rabattlevel.Typ = RabattTyp.Rel;
                 rabattlevel.Menge = 0;
                 // Level 1 starts with the base discount at quantity 0. Each scale step then adds
                 // the base on top. Example: base 10 gives -10, and a 5 % step (Wert -5) gives -5 -
                 // 10 = -15.
                 rabattlevel.Wert = rabatt * -1;
-                laListe.Add(rabattlevel);
+                rabatteLv1.Add(rabattlevel);
 
                 foreach (Rabatt rab in this.GetRabattstaffel(mengenrabatt))
                 {
@@ -3938,7 +3936,7 @@ namespace WelviTix.Prozess
                     rabattlevel.Typ = rab.Typ;
                     rabattlevel.Menge = rab.Menge;
                     rabattlevel.Wert = rab.Wert-rabatt;
-                    laListe.Add(rabattlevel);
+                    rabatteLv1.Add(rabattlevel);
                 }
 
                 // Rabatt2 forms a separate level 2, which is present only when non-zero.
@@ -3948,23 +3946,23 @@ namespace WelviTix.Prozess
                     rabattlevel.Typ = RabattTyp.Rel;
                     rabattlevel.Menge = 0;
                     rabattlevel.Wert = rabatt2 * -1;
-                    la.Add(rabattlevel);
+                    rabatteLv2.Add(rabattlevel);
                 }
 
-                List<RabattgruppeRabattstufe> ra = new List<RabattgruppeRabattstufe>();
-                if (laListe.Count > 0)
+                List<RabattgruppeRabattstufe> rabattstufen = new List<RabattgruppeRabattstufe>();
+                if (rabatteLv1.Count > 0)
                 {
-                    rabLv1.Rabatt = laListe.ToArray();
-                    ra.Add(rabLv1);
+                    rabLv1.Rabatt = rabatteLv1.ToArray();
+                    rabattstufen.Add(rabLv1);
                 }
 
-                if (la.Count > 0)
+                if (rabatteLv2.Count > 0)
                 {
-                    rabLv2.Rabatt = la.ToArray();
-                    ra.Add(rabLv2);
+                    rabLv2.Rabatt = rabatteLv2.ToArray();
+                    rabattstufen.Add(rabLv2);
                 }
 
-                rabgruppe.Rabattstufe = ra.ToArray();
+                rabgruppe.Rabattstufe = rabattstufen.ToArray();
 
                 list.Add(rabgruppe);
                 sqlRabattgruppe.Next();
@@ -3983,10 +3981,10 @@ namespace WelviTix.Prozess
         {
 
             Daten.Daten externDaten = varArtikel.AddDaten(new Daten.Daten("Extern"));
-            DataTable local = FormMain.getInstance().dtExterneFeldzuordnungenArtikel;
+            DataTable dtZuordnungen = FormMain.getInstance().dtExterneFeldzuordnungenArtikel;
 
             // Fixe Zuordnungen
-            foreach (DataRow dr in local.Rows)
+            foreach (DataRow dr in dtZuordnungen.Rows)
             {
                 string sqlBefehl = Convert.ToString(dr["SqlBefehl"]);
                 // {Artikelnummer} in the configured SQL is replaced by the escaped article number.
@@ -4019,7 +4017,7 @@ namespace WelviTix.Prozess
             string filter;
 
             string journalKey = "";
-            string dokumenteKey = "";
+            string dateinameKey = "";
 
             string binKey = "";
 
@@ -4035,7 +4033,7 @@ namespace WelviTix.Prozess
                 if (this.versionSL.CompareTo(new System.Version("13.3")) >= 0)
                 {
                     journalKey = "JOURNAL_Text";
-                    dokumenteKey = "DOKUMENT_Dateiname";
+                    dateinameKey = "DOKUMENT_Dateiname";
                     binKey = "DOKUMENT_Dokument";
                     sql.AddSelect("JOURNAL", "Bezeichnung");
                     sql.AddSelect("JOURNAL", "Text");
@@ -4055,7 +4053,7 @@ namespace WelviTix.Prozess
                 else if (this.versionSL.CompareTo(new System.Version("13.0")) >= 0)
                 {
                     journalKey = "JOURNAL_Text";
-                    dokumenteKey = "DOKUMENT_Dateiname";
+                    dateinameKey = "DOKUMENT_Dateiname";
                     binKey = "DOKUMENT_Dokument";
 
                     sql.AddSelect("JOURNAL", "Bezeichnung");
@@ -4075,7 +4073,7 @@ namespace WelviTix.Prozess
                 else
                 {
                     journalKey = "NOTIZ_Text";
-                    dokumenteKey = "CRM_DOKUMENTE_Dateiname";
+                    dateinameKey = "CRM_DOKUMENTE_Dateiname";
                     binKey = "CRM_DOKUMENTE_Dokument";
 
                     sql.AddSelect("NOTIZ", "Blobkey");
@@ -4119,7 +4117,7 @@ namespace WelviTix.Prozess
                     {
                         Daten.Daten dokument = dokumente.AddDaten(new Daten.Daten("Dokument"));
                         dokument.AddAttribut("Sprache", sprache);
-                        string dateiname = Convert.ToString(sqlData.GetField(dokumenteKey));
+                        string dateiname = Convert.ToString(sqlData.GetField(dateinameKey));
                         byte[] dokumentBin = GetBinaryData(sqlData.GetField(binKey));
 
                         dokument.AddDaten(new Daten.Daten("Kategorie", kategorie));
@@ -4209,15 +4207,15 @@ namespace WelviTix.Prozess
             }
             #endregion
 
-            List<string> List = GetFreieFelderTabelle(tabelle, datenFelder);
-            if (List.Count == 0)
+            List<string> vorhandeneFelder = GetFreieFelderTabelle(tabelle, datenFelder);
+            if (vorhandeneFelder.Count == 0)
             {
                 return;
             }
 
             // Felder filtern
             Sql sql = new Sql();
-            sql.AddSelect(tabelle, List);
+            sql.AddSelect(tabelle, vorhandeneFelder);
 
             ArrayList arrWhere = new ArrayList();
             foreach (KeyValuePair<string, string> field in keyFelder)
@@ -4228,14 +4226,14 @@ namespace WelviTix.Prozess
 
             sql.AddWhere(strWhere);
             string strSql = sql.GetSql();
-            OleQuery sqlArtikel = oXFakt.CreateQuery("");
-            sqlArtikel.SetSqlText(strSql);
+            OleQuery sqlDaten = oXFakt.CreateQuery("");
+            sqlDaten.SetSqlText(strSql);
 
             int recordCount = 0;
             try
             {
-                sqlArtikel.OpenSql();
-                recordCount = Convert.ToInt32(sqlArtikel.RecordCount());
+                sqlDaten.OpenSql();
+                recordCount = Convert.ToInt32(sqlDaten.RecordCount());
             }
             catch (Exception ex)
             {
@@ -4243,7 +4241,7 @@ namespace WelviTix.Prozess
             }
             finally
             {
-                sqlArtikel.CloseSql();
+                sqlDaten.CloseSql();
             }
 
             try
@@ -4253,20 +4251,20 @@ namespace WelviTix.Prozess
                 if (recordCount == 0)
                 {
                     strSql = string.Format("insert into {0} ({1}) values({2})", tabelle, Funktionen.Implode(",",Funktionen.SortedList2ArrayList(keyFelder.Keys)), Funktionen.Implode(",", SqlStrings(Funktionen.SortedList2ArrayList(keyFelder.Values)), "'"));
-                    sqlArtikel.SetSqlText(strSql);
-                    sqlArtikel.ExecuteSql();
+                    sqlDaten.SetSqlText(strSql);
+                    sqlDaten.ExecuteSql();
                 }
 
                 ArrayList arrValues = new ArrayList();
-                foreach (string field in List)
+                foreach (string field in vorhandeneFelder)
                 {
                     // Only fields that exist in the table schema are written, and each value is
                     // escaped.
                     arrValues.Add(string.Format("{0}='{1}'", field, SqlString(datenFelder[field])));
                 }
                 strSql = string.Format("update {0} set {1} where {2}", tabelle, Funktionen.Implode(",", arrValues), strWhere);
-                sqlArtikel.SetSqlText(strSql);
-                sqlArtikel.ExecuteSql();
+                sqlDaten.SetSqlText(strSql);
+                sqlDaten.ExecuteSql();
             }
             catch (Exception ex)
             {
@@ -4274,7 +4272,7 @@ namespace WelviTix.Prozess
             }
             finally
             {
-                sqlArtikel.CloseSql();
+                sqlDaten.CloseSql();
             }
         }
 
@@ -4295,15 +4293,15 @@ namespace WelviTix.Prozess
             }
             #endregion
 
-            List<string> List = GetFreieFelderTabelle(tabelle, freieFelder);
-            if (List.Count == 0)
+            List<string> vorhandeneFelder = GetFreieFelderTabelle(tabelle, freieFelder);
+            if (vorhandeneFelder.Count == 0)
             {
                 return;
             }
 
             // Felder filtern
             Sql sql = new Sql();
-            sql.AddSelect(tabelle, List);
+            sql.AddSelect(tabelle, vorhandeneFelder);
 
             sql.AddWhere(where);
 
@@ -4441,7 +4439,7 @@ namespace WelviTix.Prozess
                 sqlData.First();
                 while (!Convert.ToBoolean(sqlData.EoF()))
                 {
-                    List<Column> responseBody = new List<Column>();
+                    List<Column> zeile = new List<Column>();
                     Column c;
 
                     foreach(string feld in felder)
@@ -4449,9 +4447,9 @@ namespace WelviTix.Prozess
                         c = new Column();
                         c.Key = feld;
                         c.Value = Convert.ToString(sqlData.GetField(feld));
-                        responseBody.Add(c);
+                        zeile.Add(c);
                     }
-                    data[i] = responseBody.ToArray();
+                    data[i] = zeile.ToArray();
                     i++;
                     sqlData.Next();
                 }
@@ -4552,10 +4550,9 @@ namespace WelviTix.Prozess
 
         public void UpdateShopgruppen(string artikelnummer, string shopgruppe)
         {
-            string strSql = "";
             // GeaendertAm is set as well, so the next incremental article run picks up the
             // article.
-            strSql= string.Format("update ART set {1}='{2}', GeaendertAm=getdate() where Artikelnummer='{0}'", SqlString(artikelnummer), Option.GetOption("SelectlineShopgruppe"), SqlString(shopgruppe));
+            string strSql = string.Format("update ART set {1}='{2}', GeaendertAm=getdate() where Artikelnummer='{0}'", SqlString(artikelnummer), Option.GetOption("SelectlineShopgruppe"), SqlString(shopgruppe));
             OleQuery sqlData = oXFakt.CreateQuery("");
             sqlData.SetSqlText(strSql);
             sqlData.ExecuteSql();
@@ -4593,8 +4590,7 @@ namespace WelviTix.Prozess
                     // culture, because the COM side takes locale-formatted strings. Example: "1.5"
                     // becomes "1,5" under a German culture. A value that does not parse falls
                     // through and is returned as given.
-                    bool TryParse = Double.TryParse(input.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out testDouble);
-                    if(TryParse)
+                    if (Double.TryParse(input.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out testDouble))
                     {
                         return testDouble.ToString(CultureInfo.CurrentCulture);
                     }
